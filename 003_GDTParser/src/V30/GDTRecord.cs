@@ -1,0 +1,194 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
+
+namespace GDTParser.V30
+{
+    /// <summary>
+    /// GDT Record Class
+    /// </summary>
+    public class GDTRecord
+    {
+        public List<GDTField> Fields = new List<GDTField>();
+        public List<GDTObject> DiscoveredObjects = new List<GDTObject>();
+
+        public GDTRecordType RecordType = GDTRecordType.Unknown;
+
+        /// <summary>
+        /// Standard constructor to create a new GDTRecord with known inputs
+        /// </summary>
+        /// <param name="Fields">Fields to be added to the record</param>
+        /// <param name="Objects">Objects to be added to the record</param>
+        /// <param name="Type">The GDT 3.0 defined record type</param>
+        public GDTRecord(List<GDTField> Fields, List<GDTObject> Objects, GDTRecordType Type)
+        {
+            this.Fields = Fields;
+            this.DiscoveredObjects = Objects;
+            this.RecordType = Type;
+        }
+
+        /// <summary>
+        /// Basic constructor setting only record type
+        /// </summary>
+        /// <param name="Type">The GDT 3.0 defined record type</param>
+        public GDTRecord(GDTRecordType Type)
+        {
+            this.RecordType = Type;
+        }
+
+        /// <summary>
+        /// Returns the full string message ready to send
+        /// </summary>
+        /// <returns>the GDTMessage as a string ready to send</returns>
+        public string ToMessage()
+        {
+            // The record type always comes first, and the length field is inserted right after it
+            // once the total is known.
+            List<GDTField> message = new List<GDTField>() { new GDTField(((int)RecordType).ToString(), GDTFieldCode.RecordIdentifier) };
+            
+            message.AddRange(DiscoveredObjects.SelectMany(e => e.ObjectData));
+            // Record-level control fields are dropped here so parsed records can be written again
+            // without doubling them.
+            message.AddRange(Fields.Where(e => e.GDTFieldCode != GDTFieldCode.RecordIdentifier && e.GDTFieldCode != GDTFieldCode.RecordEnd && e.GDTFieldCode != GDTFieldCode.LengthOfRecord));
+
+            // Adds two: one for this end field itself and one for the length field inserted below.
+            message.Add(new GDTField((message.Count() + 2).ToString(), GDTFieldCode.RecordEnd)); // Plus the length record field
+
+            // The 13 covers the length field line, which is 4 content digits plus 9 framing
+            // characters and cannot be measured before it exists.
+            int messageLength = message.Sum(e => e.ToString().Length) + 13;
+
+            // Formatted with four digits to keep the length field exactly 13 characters as counted
+            // above.
+            message.Insert(1, new GDTField(messageLength.ToString("D4"), GDTFieldCode.LengthOfRecord));
+
+            StringBuilder stringBuilder = new StringBuilder();
+
+            foreach (GDTField field in message)
+            {
+                stringBuilder.Append(field.ToString());
+            }
+
+            return stringBuilder.ToString();
+        }
+
+
+        /// <summary>
+        /// Tries to Parse a string of unknown content into a GDTRecord
+        /// </summary>
+        /// <param name="MessageContents">a string that is expected to be a full GDT-Conformant set of fields</param>
+        /// <param name="result">the Resulting GDTRecord which can be created out of the contents</param>
+        /// <param name="IgnoreStandard">Whether to ignore errors which would make the resulting string non-conformant to the GDT Standard</param>
+        /// <returns></returns>
+        public static bool TryParse(string MessageContents, out GDTRecord result, bool IgnoreStandard = false)
+        {
+            result = null;
+            try
+            {
+                // Lines are split on CRLF and given the CRLF back, because each field's declared
+                // length includes it.
+                List<string> lines = MessageContents.Split(new string[] { "\r\n" }, StringSplitOptions.RemoveEmptyEntries).Select(e => e + "\r\n").ToList();
+                List<GDTField> fieldList = new List<GDTField>();
+
+                // Check for basic compliance in lines
+
+                foreach (string line in lines)
+                {
+                    if (GDTField.TryParse(line, out GDTField field))
+                    {
+                        fieldList.Add(field);
+                    }
+                    else
+                    {
+                        // A single malformed line rejects the whole record.
+                        return false;
+                    }
+                }
+
+                // A record needs at least its identifier and one further field.
+                if (fieldList.Count() <= 1) { return false; }
+
+                GDTField firstObject = fieldList.First();
+                GDTField lastObject = fieldList.Last();
+
+                if (firstObject.GDTFieldCode != GDTFieldCode.RecordIdentifier)
+                {
+                    return false;
+                }
+
+                if (!IgnoreStandard)
+                {
+                    // GDT has a format constraint to have the length of the fields at the end for correct transmission
+                    if (lastObject.GDTFieldCode != GDTFieldCode.RecordEnd)
+                    {
+                        return false;
+                    }
+
+                    if (!int.TryParse(lastObject.Content, out int fieldLength))
+                    {
+                        return false; // tried to parse string into interger but could not do so
+                    }
+
+                    // The end field holds the number of fields in the record, counting itself.
+                    if (fieldLength != fieldList.Count())
+                    {
+                        return false;  // number of fields here not the length of the transmitted record
+                    }
+                }
+
+                if (!Enum.TryParse(firstObject.Content, out GDTRecordType Type))
+                {
+                    return false; // tried to parse string into enum but could not do so
+                }
+
+                if (!Enum.IsDefined(typeof(GDTRecordType), Type))
+                {
+                    return false; // parsedType is not a valid one but just in between of max and min
+                }
+
+                // Retrieve "Object"-Level Fields from Main Fields
+                List<GDTObject> objectList = new List<GDTObject>();
+
+                // Blocks are cut lazily from the field list: skip to an opening field, then take
+                // fields up to the closing one.
+                IEnumerable<GDTField> importantMasterFields = fieldList.AsEnumerable();
+
+                while (importantMasterFields.Any())
+                {
+                    importantMasterFields = importantMasterFields.SkipWhile(e => e.GDTFieldCode != GDTFieldCode.ObjectIdentifier);
+                    // TakeWhile stops before the closing field, so the block handed on lacks its
+                    // end field and only parses if an extra step adds it.
+                    var importantFields = importantMasterFields.TakeWhile(e => e.GDTFieldCode != GDTFieldCode.ObjectIdentifierEnd);
+
+                    // If no opening field remains, the skipped sequence is empty and the loop
+                    // ends.
+                    if (importantFields.Count() > 0)
+                    {
+                        if (GDTObject.TryParse(importantFields.ToList(), out GDTObject objectResult))
+                        {
+                            objectList.Add(objectResult);
+                        }
+
+                        importantMasterFields = importantMasterFields.Skip(importantFields.Count());
+                    }
+                }
+
+                // Blocks that were found stay in fieldList too, so their fields appear both in
+                // Fields and in DiscoveredObjects.
+                fieldList.RemoveAll(e => e.GDTFieldCode == GDTFieldCode.RecordIdentifier || e.GDTFieldCode == GDTFieldCode.RecordEnd || e.GDTFieldCode == GDTFieldCode.LengthOfRecord);
+
+                result = new GDTRecord(fieldList, objectList, Type);
+
+                return true;
+            }
+            catch (Exception)
+            {
+                // Any exception, including a null input string, is reported as a parse failure.
+                return false;
+            }
+        }
+
+
+    }
+}
