@@ -30,7 +30,7 @@ namespace Launcher
             var currentPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 
             // If the app is there...
-            if (File.Exists(Path.Combine(currentPath, @"..\Mesiresults.exe")))
+            if (File.Exists(Path.Combine(currentPath, "..", "PelraDex.exe")))
             {
                 // Try to run it in the right directory, fail gracefully
                 try
@@ -40,8 +40,8 @@ namespace Launcher
                     Process.Start(new ProcessStartInfo()
                     {
                         UseShellExecute = true,
-                        FileName = Path.Combine(currentPath, @"..\GarridorResults.exe"),
-                        WorkingDirectory = Path.Combine(currentPath, @"..\")
+                        FileName = Path.Combine(currentPath, "..", "PelraDex.exe"),
+                        WorkingDirectory = Path.Combine(currentPath, "..")
                     });
                 }
                 catch
