@@ -32,7 +32,7 @@ namespace AbpiMdApp.Converters
                     return enumValue;
                 }
             }
-            throw new ArgumentException(paramName: nameof(value));
+            throw new ArgumentException(null, paramName: nameof(value));
         }
     }
 }
