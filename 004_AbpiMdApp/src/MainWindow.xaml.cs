@@ -817,7 +817,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged
             toTransfer.GDTVersion = Model.Measurement.InputRequest.GDTVersion;
             toTransfer.ReadingDate = Model.Measurement.MeasureStart;
             toTransfer.ReadingTime = Model.Measurement.MeasureStart;
-            toTransfer.SetTypeUsed = SetType.ResultMessage;
+            toTransfer.SetTypeUsed = SetType.ISO8859_1_CP_1252;
             toTransfer.SoftwareEntityResponsible = "GARRIDOR d.o.o.";
             toTransfer.SoftwareName = "PelraDex";
             toTransfer.SoftwareReleaseState = string.Format("{0}", System.Reflection.Assembly.GetExecutingAssembly().GetName().Version);

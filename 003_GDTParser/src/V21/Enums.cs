@@ -2,7 +2,7 @@ using System;
 
 namespace GDTParser.V21
 {
-    public class Enums
+    namespace Enums
     {
         /// <summary>
         /// Values are stored in record fields as their numbers. Changing a number changes what is
@@ -19,6 +19,7 @@ namespace GDTParser.V21
         [Flags]
         public enum InsuranceType
         {
+            Unknown = -1,
             Member = 1,
             FamilyInsurance = 3,
             Pensioner = 5

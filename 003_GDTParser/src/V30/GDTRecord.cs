@@ -157,15 +157,15 @@ namespace GDTParser.V30
                 while (importantMasterFields.Any())
                 {
                     importantMasterFields = importantMasterFields.SkipWhile(e => e.GDTFieldCode != GDTFieldCode.ObjectIdentifier);
-                    // TakeWhile stops before the closing field, so the block handed on lacks its
-                    // end field and only parses if an extra step adds it.
+                    // TakeWhile stops before the closing field, so one more field is taken to hand
+                    // the block on with its end field.
                     var importantFields = importantMasterFields.TakeWhile(e => e.GDTFieldCode != GDTFieldCode.ObjectIdentifierEnd);
 
                     // If no opening field remains, the skipped sequence is empty and the loop
                     // ends.
                     if (importantFields.Count() > 0)
                     {
-                        if (GDTObject.TryParse(importantFields.ToList(), out GDTObject objectResult))
+                        if (GDTObject.TryParse(importantMasterFields.Take(importantFields.Count() + 1).ToList(), out GDTObject objectResult))
                         {
                             objectList.Add(objectResult);
                         }

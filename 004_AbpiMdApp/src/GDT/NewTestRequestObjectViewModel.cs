@@ -141,13 +141,13 @@ namespace AbpiMdApp.GDT
         }
         public string PatientSex
         {
-            // This always yields a name, never null, so IsAvailable is true even for Undefined.
+            // This always yields a name, never null, so IsAvailable is true even for Unknown.
             get => InputRequest.PatientSex.ToString();
             set
             {
-                // Setting "Undefined" stores Undefined without a notification.
-                Gender patientGender = Gender.Undefined;
-                InputRequest.PatientSex = SetField(ref patientGender, (Gender)Enum.Parse(typeof(Gender), value), nameof(PatientSex)) ? patientGender : Gender.Undefined;
+                // Setting "Unknown" stores Unknown without a notification.
+                Gender patientGender = Gender.Unknown;
+                InputRequest.PatientSex = SetField(ref patientGender, (Gender)Enum.Parse(typeof(Gender), value), nameof(PatientSex)) ? patientGender : Gender.Unknown;
             }
         }
         public float? PatientHeightIncm
