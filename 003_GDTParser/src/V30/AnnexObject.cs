@@ -12,9 +12,9 @@ namespace GDTParser.V30
     public class AnnexObject
     {
         /// <summary>
-        /// Prefix for GDT-Fields
+        /// Prefix for GDT-Fields; empty, as the property names already begin with "Annex"
         /// </summary>
-        private static readonly string Prefix = "Annex";
+        private static readonly string Prefix = "";
 
         #region Properties
         /// <summary>
@@ -89,7 +89,7 @@ namespace GDTParser.V30
             if ((input.ObjectType != GDTObjectType.Annex) && (input.ObjectType != GDTObjectType.Annex_English)) return false;
             var fields = input.ObjectData;
 
-            // Properties are matched by name: "Annex" plus the property name must equal a
+            // Properties are matched by name: Prefix plus the property name must equal a
             // GDTFieldCode member name, so renaming a property silently stops it being read.
             var myProps = this.GetType().GetProperties();
 
@@ -183,7 +183,7 @@ namespace GDTParser.V30
                 // Null and empty strings are left out, so an empty value cannot be written.
                 if (!String.IsNullOrEmpty((String)property.GetValue(this, null)))
                 {
-                    // Enum.Parse throws if no GDTFieldCode member is named "Annex" plus the
+                    // Enum.Parse throws if no GDTFieldCode member is named Prefix plus the
                     // property name, so each mapped property needs a matching enum member.
                     fields.Add(new GDTField((String)property.GetValue(this, null), (GDTFieldCode)Enum.Parse(typeof(GDTFieldCode), Prefix + property.Name)));
                 }
