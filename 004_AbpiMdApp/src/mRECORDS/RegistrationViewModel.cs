@@ -203,7 +203,7 @@ namespace AbpiMdApp.mRECORDS
                         }
                         // Verification runs against the current PhoneNumber text, which is the
                         // international form when it was rewritten above.
-                        if (PhoneNumberUtil.GetInstance().Verify(PhoneNumberUtil.Leniency.VALID, parsed, PhoneNumber, PhoneNumberUtil.GetInstance()))
+                        if (PhoneNumberUtil.GetInstance().Verify(PhoneNumberUtil.Leniency.VALID, parsed, PhoneNumber, PhoneNumberUtil.GetInstance(), null))
                         {
                             return true;
                         }
