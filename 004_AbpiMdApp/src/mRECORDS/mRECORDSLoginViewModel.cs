@@ -184,15 +184,16 @@ namespace AbpiMdApp.mRECORDS
         }
 
         /// <summary>
-        /// Loads the stored tokens and drops the expired ones. The one that expires last signs in.
-        /// A token the service refuses is logged out, which also removes it from the store.
+        /// Loads the stored tokens and drops the expired ones. The one that expires last signs in
+        /// when the service can be reached (CheckInternet has run by then). A token the service
+        /// refuses is logged out, which also removes it from the store.
         /// </summary>
         public void LoadTokenData()
         {
             tokens = DataSerializer.LoadFileOrDefault<List<UsernameTokenLink>>("tokens", silent: true) ?? new List<UsernameTokenLink>();
             tokens.RemoveAll(t => t.Expires <= DateTime.UtcNow);
             UsernameTokenLink tokenlink = tokens.OrderByDescending(t => t.Expires).FirstOrDefault();
-            if (tokenlink != null)
+            if (tokenlink != null && HasInternet)
             {
                 this.Login(tokenlink);
             }
