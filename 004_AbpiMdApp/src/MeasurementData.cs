@@ -6,7 +6,7 @@ using System.Windows.Media;
 using System.ComponentModel;
 using System.Runtime.InteropServices;
 using TALBEZA;
-using static AbpiMdApp.Report.ReportData;
+using static AbpiMdApp.ReportData;
 using System.Runtime.CompilerServices;
 using log4net;
 using AbpiMdApp.Report;
