@@ -71,7 +71,9 @@ namespace AbpiMdApp
 
         public static void RemoveObject<T>(string id, string userName = null)
         {
-            File.Delete(FindFile<T>(id, userName, null));
+            string path = FindFile<T>(id, userName, null);
+            if (File.Exists(path))
+                File.Delete(path);
         }
 
         public static MainWindow.OnlineSettingsModel ConvertOnlineSettings()
