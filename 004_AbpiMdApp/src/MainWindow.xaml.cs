@@ -8,6 +8,7 @@ using AbpiMdApp.Report.Components;
 using AbpiMdApp.Report.Interfaces;
 using AbpiMdApp.Report.Models;
 using AbpiMdApp.Settings;
+using ReportMetadataViewModel = AbpiMdApp.Report.Interfaces.ReportMetadataViewModel;
 using GDTParser.V21;
 using GDTParser.V21.Enums;
 using log4net;

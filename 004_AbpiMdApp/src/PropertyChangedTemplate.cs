@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Runtime.CompilerServices;
 
 
 namespace AbpiMdApp
@@ -7,7 +8,7 @@ namespace AbpiMdApp
     public class PropertyChangedTemplate
     {
         public event System.ComponentModel.PropertyChangedEventHandler PropertyChanged;
-        public void NotifyPropertyChanged(string property)
+        public void NotifyPropertyChanged([CallerMemberName] string property = null)
         {
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(property));
         }

@@ -101,7 +101,7 @@ namespace AbpiMdApp.Report
             // may be stale, so BlackAndWhite and all other properties are re-read whenever any
             // global setting changes. The handler is a lambda on a static event and is never
             // removed, so each instance stays reachable for as long as GlobalAppSettings lives.
-            GlobalAppSettings.PropertyChanged += (s, e) => NotifyPropertyChanged(null);
+            GlobalAppSettings.PropertyChanged += (s, e) => NotifyPropertyChanged((string)null);
         }
         #region Public Properties
         public ReportMeasurementData Measurement { get => measurement;
@@ -210,3 +210,6 @@ namespace AbpiMdApp.Report
         }
     }
 }
+
+// Imported by PrintoutFormViewModel.cs; no type lives in it.
+namespace AbpiMdApp.Types { }
