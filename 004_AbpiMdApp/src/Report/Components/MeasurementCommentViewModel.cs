@@ -1,0 +1,7 @@
+namespace AbpiMdApp.Report.Components
+{
+    public class MeasurementCommentViewModel
+    {
+        public string Comment { get; set; }
+    }
+}
