@@ -1,13 +1,25 @@
 using System;
 using System.Linq;
 using AbpiMdApp.Converters;
-using PdfSharp.Drawing;
+using PdfSharpCore.Drawing;
+using MigraDocCore.DocumentObjectModel.MigraDoc.DocumentObjectModel.Shapes;
 using System.IO;
 
 namespace AbpiMdApp
 {
+    // The code names MigraDoc and PdfSharp; MigraDocCore and PdfSharpCore stand under those names. The aliases are
+    // inside the namespace, as MigraDocCore itself holds a namespace MigraDoc.
+    using MigraDoc = MigraDocCore;
+    using PdfSharp = PdfSharpCore;
+
 	public class DocumentGenerator
     {
+        static DocumentGenerator()
+        {
+            // MigraDocCore reads image files through the image source set here, PdfSharpCore's one on ImageSharp.
+            ImageSource.ImageSourceImpl = new PdfSharpCore.Utils.ImageSharpImageSource<SixLabors.ImageSharp.PixelFormats.Rgba32>();
+        }
+
         /// <summary>
         /// Renders the report to PDF and writes it to fileName. A save failure only shows a warning
         /// and is not passed on to the caller; errors while rendering are not caught.
@@ -121,7 +133,7 @@ namespace AbpiMdApp
                         // proportion.
                         using (System.Drawing.Image logo = System.Drawing.Image.FromFile(model.Institution.Logo))
                         {
-                            MigraDoc.DocumentObjectModel.Shapes.Image image = paragraph.AddImage(model.Institution.Logo);
+                            MigraDoc.DocumentObjectModel.Shapes.Image image = paragraph.AddImage(ImageSource.FromFile(model.Institution.Logo));
                             if (logo.Height > logo.Width)
                             {
                                 image.Height = "4cm";
@@ -147,7 +159,7 @@ namespace AbpiMdApp
 
                     // The widest of the four short labels, plus 2 mm, sets the tab stop, so the
                     // values line up after the longest label in the current language.
-                    var tm = new MigraDoc.DocumentObjectModel.TextMeasurement(document.Styles["Normal"].Font.Clone());
+                    var tm = new MigraDoc.DocumentObjectModel.TextMeasurement(XGraphics.CreateMeasureContext(new XSize(2000, 2000), XGraphicsUnit.Point, XPageDirection.Downwards), document.Styles["Normal"].Font.Clone());
                     var fieldTitleWidth = (new string[]{Localization.Get("WebShort"), Localization.Get("EMailShort"), Localization.Get("PhoneShort"), Localization.Get("FaxShort")}).Select(e => tm.MeasureString(e, MigraDoc.DocumentObjectModel.UnitType.Millimeter).Width).Max();
                     fieldTitleWidth+= 2;
 
@@ -312,7 +324,7 @@ namespace AbpiMdApp
                     p2.AddFormattedText((string)textPressureValue, MigraDoc.DocumentObjectModel.TextFormat.Bold);
                     if (!model.Measurement.DisplayNoCharts)
                     {
-                        MigraDoc.DocumentObjectModel.Shapes.Image chartImageMigraDoc = (frames[i].Elements.Cast<MigraDoc.DocumentObjectModel.DocumentObject>().FirstOrDefault(e => e is MigraDoc.DocumentObjectModel.Shapes.TextFrame && (string)e.Tag == "insideFrame") as MigraDoc.DocumentObjectModel.Shapes.TextFrame).AddImage(model.Measurement.ChartImages[i]);
+                        MigraDoc.DocumentObjectModel.Shapes.Image chartImageMigraDoc = (frames[i].Elements.Cast<MigraDoc.DocumentObjectModel.DocumentObject>().FirstOrDefault(e => e is MigraDoc.DocumentObjectModel.Shapes.TextFrame && (string)e.Tag == "insideFrame") as MigraDoc.DocumentObjectModel.Shapes.TextFrame).AddImage(ImageSource.FromFile(model.Measurement.ChartImages[i]));
                         chartImageMigraDoc.Width = textFrameWidth;
                         // The height is tied to the width, minus 30 pt, so the chart keeps the
                         // same proportions in every column.
@@ -548,7 +560,7 @@ namespace AbpiMdApp
 
 
                 //  Footer
-                MigraDoc.DocumentObjectModel.Shapes.TextFrame footer = document.Footers.Primary.AddTextFrame();
+                MigraDoc.DocumentObjectModel.Shapes.TextFrame footer = section.Footers.Primary.AddTextFrame();
                 footer.Width = pageWith;
 
                 paragraph = footer.AddParagraph(Localization.Get("Physician") + ":\t" + model.Physician);
@@ -650,7 +662,7 @@ namespace AbpiMdApp
                     {
                         using (System.Drawing.Image logo = System.Drawing.Image.FromFile(model.Institution.Logo))
                         {
-                            MigraDoc.DocumentObjectModel.Shapes.Image image = paragraph.AddImage(model.Institution.Logo);
+                            MigraDoc.DocumentObjectModel.Shapes.Image image = paragraph.AddImage(ImageSource.FromFile(model.Institution.Logo));
                             if (logo.Height > logo.Width)
                             {
                                 image.Height = "4cm";
@@ -674,7 +686,7 @@ namespace AbpiMdApp
                     paragraph.AddText(HModel.Institution.Address2 + "\r\n");
                     paragraph.AddText(HModel.Institution.Address3 + "\r\n\r\n");
                     
-                    var tm = new MigraDoc.DocumentObjectModel.TextMeasurement(document.Styles["Normal"].Font.Clone());
+                    var tm = new MigraDoc.DocumentObjectModel.TextMeasurement(XGraphics.CreateMeasureContext(new XSize(2000, 2000), XGraphicsUnit.Point, XPageDirection.Downwards), document.Styles["Normal"].Font.Clone());
                     var fieldTitleWidth = (new string[] { Localization.Get("WebShort"), Localization.Get("EMailShort"), Localization.Get("PhoneShort"), Localization.Get("FaxShort" )}).Select(e=> tm.MeasureString(e, MigraDoc.DocumentObjectModel.UnitType.Millimeter).Width).Max();
                     fieldTitleWidth += 2;
 
@@ -782,7 +794,7 @@ namespace AbpiMdApp
                 chartSubTitlePar.AddFormattedText("\t" + (string)textPressureValue, MigraDoc.DocumentObjectModel.TextFormat.Bold);
                 if (!HModel.Measurement.DisplayNoCharts)
                 {
-                    MigraDoc.DocumentObjectModel.Shapes.Image chartImageMigraDoc = insideFrame.AddImage(HModel.Measurement.ChartImages);
+                    MigraDoc.DocumentObjectModel.Shapes.Image chartImageMigraDoc = insideFrame.AddImage(ImageSource.FromFile(HModel.Measurement.ChartImages));
                     chartImageMigraDoc.Width = textFrameWidth * 1.5;
                     // This offset centres the chart: with a 460 pt width the image is 345 pt wide
                     // and starts at 57.5 pt.
@@ -844,7 +856,7 @@ namespace AbpiMdApp
 
 
                 //  Footer
-                MigraDoc.DocumentObjectModel.Shapes.TextFrame footer = document.Footers.Primary.AddTextFrame();
+                MigraDoc.DocumentObjectModel.Shapes.TextFrame footer = section.Footers.Primary.AddTextFrame();
                 footer.Width = pageWith;
 
                 paragraph = footer.AddParagraph(Localization.Get("Physician") + ":\t" + HModel.Physician);
