@@ -11,7 +11,6 @@ using AbpiMdApp.Settings;
 using GDTParser.V21;
 using GDTParser.V21.Enums;
 using log4net;
-using Microsoft.Expression.Shapes;
 using Microsoft.WindowsAPICodePack.Dialogs;
 using Microsoft.Win32;
 using OxyPlot;
