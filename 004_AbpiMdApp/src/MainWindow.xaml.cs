@@ -12,7 +12,6 @@ using ReportMetadataViewModel = AbpiMdApp.Report.Interfaces.ReportMetadataViewMo
 using GDTParser.V21;
 using GDTParser.V21.Enums;
 using log4net;
-using Microsoft.Expression.Shapes;
 using Microsoft.WindowsAPICodePack.Dialogs;
 using Microsoft.Win32;
 using OxyPlot;
