@@ -21,3 +21,7 @@ namespace AbpiMdApp
         MeasurementTerminated = 2048
     }
 }
+
+namespace AbpiMdApp.Enums
+{
+}

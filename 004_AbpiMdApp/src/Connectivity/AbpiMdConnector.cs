@@ -335,9 +335,9 @@ namespace AbpiMdApp.Connectivity
         /// <summary>
         /// While a connect is running, a further call only overwrites FirstConnect.
         /// </summary>
-        public virtual void Connect(bool firstconnect = false)
+        public virtual void Connect(bool firstConnect = false)
         {
-            FirstConnect = firstconnect;
+            FirstConnect = firstConnect;
             if (!IsConnecting)
             {
                 IsConnecting = true;
