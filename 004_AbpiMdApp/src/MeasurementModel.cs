@@ -17,7 +17,7 @@ namespace AbpiMdApp
     /// plots, and the measurement history. The connector's lines arrive on its reader thread and
     /// are handled on the thread that created the model (the UI thread), in order.
     /// </summary>
-    public class MeasurementModel : INotifyPropertyChanged
+    public class MeasurementModel : PropertyChangedTemplate, INotifyPropertyChanged
     {
         private readonly SynchronizationContext context = SynchronizationContext.Current ?? new SynchronizationContext();
         private readonly Subject<MeasurementSample> samples = new Subject<MeasurementSample>();
@@ -33,7 +33,6 @@ namespace AbpiMdApp
         private string measurementErrorDisplayValue;
         private bool measurementInProgress;
 
-        public event PropertyChangedEventHandler PropertyChanged;
         public event EventHandler MeasurementCompleted;
 
         public MeasurementModel()
@@ -332,11 +331,6 @@ namespace AbpiMdApp
             (PlotModelBrachial.Series.FirstOrDefault() as LineSeries)?.Points.Add(new DataPoint(index, sample.BrachialPressure));
             (PlotModelLeftAnkle.Series.FirstOrDefault() as LineSeries)?.Points.Add(new DataPoint(index, sample.LeftAnklePressure));
             (PlotModelRightAnkle.Series.FirstOrDefault() as LineSeries)?.Points.Add(new DataPoint(index, sample.RightAnklePressure));
-        }
-
-        private void NotifyPropertyChanged(string property)
-        {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(property));
         }
     }
 }

@@ -10,7 +10,7 @@ namespace AbpiMdApp
     /// what depends on it.
     /// </summary>
     [ProtoContract]
-    public class PatientData : INotifyPropertyChanged
+    public class PatientData : PropertyChangedTemplate, INotifyPropertyChanged
     {
         private string firstName;
         private string lastName;
@@ -21,8 +21,6 @@ namespace AbpiMdApp
         private DateTime? dateOfBirth;
         private GenderType gender;
         private double? height;
-
-        public event PropertyChangedEventHandler PropertyChanged;
 
         [ProtoMember(1)]
         public string FirstName
@@ -91,11 +89,6 @@ namespace AbpiMdApp
         /// The document the patient is shown in; not stored.
         /// </summary>
         public DocumentViewModel Parent { get; set; }
-
-        private void NotifyPropertyChanged(string propertyName)
-        {
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
-        }
     }
 
     /// <summary>
