@@ -172,9 +172,10 @@ namespace AbpiMdApp.mRECORDS
         {
             try
             {
-                HttpClient httpClient = new HttpClient();
-                httpClient.Timeout = TimeSpan.FromSeconds(5);
-                httpClient.GetAsync(BaseAddress).Wait();
+                using (HttpClient httpClient = new HttpClient { Timeout = TimeSpan.FromSeconds(5) })
+                {
+                    httpClient.GetAsync(BaseAddress).Wait();
+                }
                 HasInternet = true;
             }
             catch (Exception)
