@@ -577,6 +577,8 @@ public partial class MainWindow : Window, INotifyPropertyChanged
                 // construction.
                 this.DataContext = this.Model;
                 FirstConnect = false;
+                // Measurements are saved per user, so the signed-in user's history is read here.
+                this.Model.LoadMeasurementHistory();
                 this.Model.Connector.PropertyChanged += Connector_PropertyChanged;
                 this.Model.MeasurementCompleted += Model_MeasurementCompleted;
                 setupPlot(plot1, this.Model.PlotModelArm);
