@@ -775,9 +775,10 @@ public partial class MainWindow : Window, INotifyPropertyChanged
 
             TestDataTransferObject toTransfer = new TestDataTransferObject();
 
-            // This is a reflection copy by name. Only properties whose name and type both match
-            // are copied; all others keep the defaults of the new TestDataTransferObject.
-            PropertyInfo[] sourceProperties = Measurement.InputRequest.GetType().GetProperties();
+            // This is a reflection copy by name of the request's own properties, not GDTMessage's
+            // SentenceName and Fields. Only properties whose name and type both match are copied;
+            // all others keep the defaults of the new TestDataTransferObject.
+            PropertyInfo[] sourceProperties = Measurement.InputRequest.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly);
             PropertyInfo[] destinationProperties = toTransfer.GetType().GetProperties();
 
             foreach (PropertyInfo prop in sourceProperties)
