@@ -249,7 +249,7 @@ namespace AbpiMdApp.mRECORDS
 						if (loginResponse.StatusCode == HttpStatusCode.BadRequest) {
 							// ----------Key names must be correct and same as in the WebAPI------------
 							dynamic errorResult = JsonConvert.DeserializeObject(loginResponse.Content.ReadAsStringAsync().Result);
-							switch (errorResult.error) {
+							switch ((string)errorResult.error) {
 								case "EL0001":
 									model.ErrorString = Localization.Get("mRECLoginErrorCredentials");
 									break;
