@@ -26,6 +26,15 @@ namespace PelraDex.Tests
         }
 
         [Fact]
+        public void FeetComeBackAtTheirSamples()
+        {
+            double[] feet = PWVMath.ExtrapolateDiffsAtLocalMin(PulseTrain(0));
+
+            Assert.NotEmpty(feet);
+            Assert.All(feet, foot => Assert.Equal(0, foot % 100, 6));
+        }
+
+        [Fact]
         public void LegsFiveSamplesApartAreRejected()
         {
             Assert.Throws<Exceptions.LeftRightLegDifferenceTooGreatException>(

@@ -195,7 +195,7 @@ namespace TALBEZA
             // Detection runs on the reversed signal with lookAhead 40, so the end of the data is
             // used and the start is dropped. Indices are then mapped back and the order restored.
             ExtremesResult extrema = DetectExtremes(data.Reverse().ToArray(), 0, 40);
-            extrema.Extremes.ForEach(e => e.Index = data.Length - e.Index);
+            extrema.Extremes.ForEach(e => e.Index = data.Length - 1 - e.Index);
             extrema.Extremes.Reverse();
 
             bool MinMaxSwapped = false;
@@ -245,7 +245,7 @@ namespace TALBEZA
         public static double[] ExtrapolateDiffsAtLocalMin(double[] data)
         {
             ExtremesResult extrema = DetectExtremes(data.Reverse().ToArray(), 0, 40);
-            extrema.Extremes.ForEach(e => e.Index = data.Length - e.Index);
+            extrema.Extremes.ForEach(e => e.Index = data.Length - 1 - e.Index);
             extrema.Extremes.Reverse();
 
             bool MinMaxSwapped = false;
