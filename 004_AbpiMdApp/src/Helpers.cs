@@ -19,7 +19,7 @@ namespace AbpiMdApp
             {
                 WebClient client = new WebClient();
 
-                string result = client.DownloadString("https://ipv4.icanhazip.com/");
+                string result = client.DownloadString(Properties.Settings.Default.ip_address_server);
                 return result;
             }
             catch { return "Unknown"; }

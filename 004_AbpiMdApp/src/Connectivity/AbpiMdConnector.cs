@@ -15,7 +15,7 @@ namespace AbpiMdApp.Connectivity
     {
         //Holds the device state/data (SN, SWVer, CalibrationData)
 
-        private string MesimedicalURI = @"https://updates.example/software/update_abpi_firmware.xml";
+        private string MesimedicalURI = Properties.Settings.Default.firmware_update_server;
 
         /// <summary>
         /// Compared with the first four characters of the SWVERSION reply, read as a number, so

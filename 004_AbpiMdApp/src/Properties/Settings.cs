@@ -35,6 +35,26 @@ namespace AbpiMdApp.Properties
         }
 
         /// <summary>
+        /// Feed of the device's firmware versions.
+        /// </summary>
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("http://127.0.0.1:5081/update_abpi_firmware.xml")]
+        public string firmware_update_server
+        {
+            get { return ((string)(this["firmware_update_server"])); }
+        }
+
+        /// <summary>
+        /// Address echo that answers the caller's external IP address.
+        /// </summary>
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("http://127.0.0.1:5080/ip")]
+        public string ip_address_server
+        {
+            get { return ((string)(this["ip_address_server"])); }
+        }
+
+        /// <summary>
         /// True connects the emulated ABPI MD device instead of the serial one.
         /// </summary>
         [global::System.Configuration.ApplicationScopedSettingAttribute()]
