@@ -672,6 +672,12 @@ public partial class MainWindow : Window, INotifyPropertyChanged
 
                 // generate the sample document
                 this.SampleDocumentViewModel = new PrintoutFormViewModel(reportView, DocumentModel.Institution, Guid.NewGuid(), PrintoutFormViewModel?.MeasurementCharts);
+                // The printout copies the institution, so the sample is made anew when it changes.
+                DocumentSampleModel.PropertyChanged += (s, ev) =>
+                {
+                    if (ev.PropertyName == "SampleDocumentViewModel")
+                        this.SampleDocumentViewModel = new PrintoutFormViewModel(reportView, DocumentModel.Institution, Guid.NewGuid(), SampleDocumentViewModel.MeasurementCharts);
+                };
 
                 // Shared reports (user null) are loaded first, newest first. Reports of the
                 // logged-in user are appended after them without re-sorting.
