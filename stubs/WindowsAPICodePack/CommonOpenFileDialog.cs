@@ -1,5 +1,5 @@
-// Stand-in for the Windows API Code Pack's common file dialog (not served): hands on to the Windows
-// Forms folder dialog, or to the Windows Forms file dialog when no folder is picked.
+// Stand-in for the Windows API Code Pack's common file dialog (not served): its only caller picks a
+// folder, so it hands on to the Windows Forms folder dialog.
 using System.Windows.Forms;
 
 namespace Microsoft.WindowsAPICodePack.Dialogs
@@ -21,23 +21,11 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
 
         public CommonFileDialogResult ShowDialog()
         {
-            if (IsFolderPicker)
+            using (FolderBrowserDialog dialog = new FolderBrowserDialog { Description = Title })
             {
-                using (FolderBrowserDialog dialog = new FolderBrowserDialog { Description = Title })
-                {
-                    if (dialog.ShowDialog() != DialogResult.OK)
-                        return CommonFileDialogResult.Cancel;
-                    FileName = dialog.SelectedPath;
-                }
-            }
-            else
-            {
-                using (OpenFileDialog dialog = new OpenFileDialog { Title = Title })
-                {
-                    if (dialog.ShowDialog() != DialogResult.OK)
-                        return CommonFileDialogResult.Cancel;
-                    FileName = dialog.FileName;
-                }
+                if (dialog.ShowDialog() != DialogResult.OK)
+                    return CommonFileDialogResult.Cancel;
+                FileName = dialog.SelectedPath;
             }
             return CommonFileDialogResult.Ok;
         }
