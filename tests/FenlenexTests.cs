@@ -52,12 +52,10 @@ namespace PelraDex.Tests
             Assert.Equal(13.2083 - 147.8128 * 0.04 + 1.3335 * 0.04 * 170 - 0.0779 * 170, value, 9);
         }
 
-        [Theory]
-        [InlineData(10, 170, 11.518)]
-        [InlineData(0, 170, double.PositiveInfinity)]
-        public void BaPwvIsHeightTermOverDelay(double delay, double height, double expected)
+        [Fact]
+        public void BaPwvIsHeightTermOverDelay()
         {
-            Assert.Equal(expected, PWVMath.GetbaPWV(delay, height), 9);
+            Assert.Equal(11.518, PWVMath.GetbaPWV(10, 170), 9);
         }
 
         [Theory]

@@ -4,7 +4,7 @@ using System.Linq;
 using TALBEZA;
 using Xunit;
 
-namespace Tests
+namespace PelraDex.Tests
 {
     public class TrendRemoverTests
     {
