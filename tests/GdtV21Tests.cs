@@ -15,11 +15,12 @@ public class GdtV21Tests
     private static string Line(int code, string content) => $"{content.Length + 9:D3}{code:D4}{content}\r\n";
 
     [Fact]
+    [Culture("de-DE")]   // a comma-decimal culture: the weight's point is still the decimal point
     public void Request6302AsPracticeSystemWritesItParses()
     {
         string body = Line(8315, "PELRA") + Line(8316, "PRAXIS") + Line(9206, "3") + Line(9218, "02.10")
             + Line(3000, "4711") + Line(3101, "Müller") + Line(3102, "Jürgen") + Line(3103, "24121980")
-            + Line(3110, "1") + Line(3622, "178") + Line(8410, "ABPI");
+            + Line(3110, "1") + Line(3622, "178") + Line(3623, "81.5") + Line(8410, "ABPI");
         string text = Line(8000, "6302") + Line(8100, (body.Length + 13 + 14).ToString("D5")) + body;
         // The practice system writes Windows-1252 bytes; the program reads them back with the same code page.
         byte[] file = Encoding.GetEncoding("Windows-1252").GetBytes(text);
@@ -33,6 +34,7 @@ public class GdtV21Tests
         Assert.Equal(new DateTime(1980, 12, 24), request.PatientDateOfBirth);
         Assert.Equal(Gender.Male, request.PatientSex);
         Assert.Equal(178f, request.PatientHeightIncm);
+        Assert.Equal(81.5f, request.PatientWeightInKg);
         Assert.Equal("ABPI", request.TestId);
         Assert.Equal(SetType.ISO8859_1_CP_1252, request.SetTypeUsed);
         // An absent enum field reads as -1, the unset value.
@@ -40,6 +42,7 @@ public class GdtV21Tests
     }
 
     [Fact]
+    [Culture("th-TH")]   // Buddhist calendar: dates are still written in the Gregorian one
     public void TestData6310ToMessageHasRightLengthsAndParsesBack()
     {
         var start = new DateTime(2024, 2, 1, 14, 30, 5);
@@ -68,12 +71,15 @@ public class GdtV21Tests
         Assert.Equal(start.Date, back.ReadingDate);
         Assert.Equal(start.TimeOfDay, back.ReadingTime?.TimeOfDay);
         Assert.Equal(new[] { "a", "b" }, back.FileAttributeList);
+        // The parsed record type is not written a second time.
+        Assert.Equal(message, back.ToMessage());
     }
 
     [Theory]
     [InlineData("01380006310", "0153101Müller", false, null)]   // another record type
     [InlineData("01480006302", "0153101Müller", false, null)]   // malformed first line: 8000 is dropped, so the first field is wrong
     [InlineData("01380006302", "0993101Müller", true, null)]    // malformed later line is dropped silently
+    [InlineData("01380006302", "0103110M", true, null)]         // a sex that is not a number is left unset
     public void RequestOfOtherTypeOrWithMalformedLine(string first, string nameLine, bool parsed, string name)
     {
         var request = new NewTestRequestObject();

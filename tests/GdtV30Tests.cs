@@ -32,10 +32,13 @@ public class GdtV30Tests
         + Block("Obj_Anhang", Line(6303, "PDF"), Line(6305, @"C:\GDT\result.pdf"), Line(6329, "JVBERi0="));
 
     [Fact]
+    [Culture("th-TH")]   // Buddhist calendar: dates are still written in the Gregorian one
     public void RecordWithFiveBlocksParsesReadsAndWritesBack()
     {
         string input = Record(Body);
         Assert.True(GDTRecord.TryParse(input, out GDTRecord record));
+        // Each block's fields are written once, from its object.
+        Assert.Equal(input, record.ToMessage());
         Assert.Equal(GDTRecordType.TransmissionOfExaminationData, record.RecordType);
         Assert.Equal(new[] { GDTObjectType.Header, GDTObjectType.Request, GDTObjectType.Patient, GDTObjectType.LabResults, GDTObjectType.Annex },
             record.DiscoveredObjects.Select(o => o.ObjectType));

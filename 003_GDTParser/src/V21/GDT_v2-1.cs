@@ -111,7 +111,7 @@ namespace GDTParser.V21
                 if (fields.FirstOrDefault(e => Enum.GetName(typeof(GDTFieldEnum), e.GDTFieldCode) == property.Name) != null)
                     property.SetValue(this, float.TryParse(fields
                         .FirstOrDefault(e => Enum.GetName(typeof(GDTFieldEnum), e.GDTFieldCode) ==
-                                             property.Name).Content, out var tempResult)
+                                             property.Name).Content, NumberStyles.Float, CultureInfo.InvariantCulture, out var tempResult)
                         ? tempResult
                         : 0f, null);
 
@@ -135,14 +135,16 @@ namespace GDTParser.V21
                             ? (DateTime?) tempResult
                             : null, null);
 
-            // The content must be an integer, or int.Parse throws and the parse aborts partway. If
-            // the field is absent, the enum is set to -1, which ToMessage treats as unset.
+            // If the field is absent, or its content is not an integer, the enum is set to -1,
+            // which ToMessage treats as unset.
             foreach (var property in properties.Where(e => e.PropertyType.IsEnum))
                 if (fields.FirstOrDefault(e => Enum.GetName(typeof(GDTFieldEnum), e.GDTFieldCode) == property.Name) != null)
                     property.SetValue(this,
                         Enum.ToObject(property.PropertyType,
-                            int.Parse(fields.FirstOrDefault(e =>
-                                Enum.GetName(typeof(GDTFieldEnum), e.GDTFieldCode) == property.Name).Content)), null);
+                            int.TryParse(fields.FirstOrDefault(e =>
+                                Enum.GetName(typeof(GDTFieldEnum), e.GDTFieldCode) == property.Name).Content, out var tempResult)
+                                ? tempResult
+                                : -1), null);
                 else
                     property.SetValue(this, Enum.Parse(property.PropertyType, "-1"), null);
 
@@ -178,7 +180,9 @@ namespace GDTParser.V21
 
             // Every other property of a handled type needs a GDTFieldEnum member with the same
             // name, or Enum.Parse throws. Fields has none of the handled types, so it is skipped.
-            foreach (var property in properties.Where(e => e.Name != nameof(SentenceName) && e.Name != nameof(SentenceLength)))
+            // A SentenceId property, filled by TryParse from the record type field, is skipped
+            // too, as that field is written above from SentenceName.
+            foreach (var property in properties.Where(e => e.Name != nameof(SentenceName) && e.Name != nameof(SentenceLength) && e.Name != nameof(GDTFieldEnum.SentenceId)))
             {
                 if (property.PropertyType == typeof(string))
                 {
@@ -207,7 +211,7 @@ namespace GDTParser.V21
                             Fields.Add(new GDTField(((DateTime)property.GetValue(this, null)).ToString("HHmmss"),
                                 (GDTFieldEnum)Enum.Parse(typeof(GDTFieldEnum), property.Name)));
                         else
-                            Fields.Add(new GDTField(((DateTime)property.GetValue(this, null)).ToString("ddMMyyyy"),
+                            Fields.Add(new GDTField(((DateTime)property.GetValue(this, null)).ToString("ddMMyyyy", CultureInfo.InvariantCulture),
                                 (GDTFieldEnum)Enum.Parse(typeof(GDTFieldEnum), property.Name)));
                 }
                 else if (property.PropertyType.IsEnum)
@@ -258,8 +262,7 @@ namespace GDTParser.V21
         }
 
         /// <summary>
-        /// ToMessage excludes SentenceLength by name, but this property still passes through the
-        /// string branch when it is set.
+        /// ToMessage excludes this and SentenceLength by name; it writes both fields itself.
         /// </summary>
         public string SentenceId { get; set; }
         public string SentenceLength { get; set; }

@@ -174,9 +174,9 @@ namespace GDTParser.V30
                     }
                 }
 
-                // Blocks that were found stay in fieldList too, so their fields appear both in
-                // Fields and in DiscoveredObjects.
-                fieldList.RemoveAll(e => e.GDTFieldCode == GDTFieldCode.RecordIdentifier || e.GDTFieldCode == GDTFieldCode.RecordEnd || e.GDTFieldCode == GDTFieldCode.LengthOfRecord);
+                // The fields of blocks that were found are taken out of fieldList, so each field is
+                // either in Fields or in DiscoveredObjects, and ToMessage writes it once.
+                fieldList.RemoveAll(e => e.GDTFieldCode == GDTFieldCode.RecordIdentifier || e.GDTFieldCode == GDTFieldCode.RecordEnd || e.GDTFieldCode == GDTFieldCode.LengthOfRecord || objectList.Any(o => o.ObjectData.Contains(e)));
 
                 result = new GDTRecord(fieldList, objectList, Type);
 

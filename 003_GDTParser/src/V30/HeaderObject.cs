@@ -81,7 +81,7 @@ namespace GDTParser.V30
             }
             if (DateOfCreation != DateTime.MinValue)
             {
-                output.Add(new GDTField(DateOfCreation.ToString("ddMMyyyy"), GDTFieldCode.DateOfCreation));
+                output.Add(new GDTField(DateOfCreation.ToString("ddMMyyyy", CultureInfo.InvariantCulture), GDTFieldCode.DateOfCreation));
             }
 
             // The character set and version are always written, with the version fixed at "3.0".

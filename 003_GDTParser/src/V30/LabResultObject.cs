@@ -247,7 +247,7 @@ namespace GDTParser.V30
                     }
                     else
                     {
-                        fields.Add(new GDTField(((DateTime)(property.GetValue(this, null))).ToString("ddMMyyyy"), (GDTFieldCode)Enum.Parse(typeof(GDTFieldCode), Prefix + property.Name)));
+                        fields.Add(new GDTField(((DateTime)(property.GetValue(this, null))).ToString("ddMMyyyy", CultureInfo.InvariantCulture), (GDTFieldCode)Enum.Parse(typeof(GDTFieldCode), Prefix + property.Name)));
                     }
                 }
             }

@@ -110,7 +110,7 @@ namespace GDTParser.V30
 
             // Date of birth, insurance type and gender are always written. An unset date is
             // written as "01010001".
-            dataFields.Add(new GDTField(this.DateOfBirth.ToString("ddMMyyyy"), GDTFieldCode.PatientDateOfBirth));
+            dataFields.Add(new GDTField(this.DateOfBirth.ToString("ddMMyyyy", System.Globalization.CultureInfo.InvariantCulture), GDTFieldCode.PatientDateOfBirth));
             // The enum is written as its number, for example Pensioner as "5", so renumbering
             // these enums changes the output.
             dataFields.Add(new GDTField(((int)this.InsuranceType).ToString(), GDTFieldCode.PatientInsuranceType));

@@ -138,7 +138,7 @@ namespace GDTParser.V30
                     }
                     else
                     {
-                        output.Add(new GDTField(((DateTime)property.GetValue(this, null)).ToString("ddMMyyyy"), (GDTFieldCode)Enum.Parse(typeof(GDTFieldCode), "Request" + property.Name)));
+                        output.Add(new GDTField(((DateTime)property.GetValue(this, null)).ToString("ddMMyyyy", CultureInfo.InvariantCulture), (GDTFieldCode)Enum.Parse(typeof(GDTFieldCode), "Request" + property.Name)));
                     }
                 }
             }
