@@ -50,8 +50,9 @@ namespace TALBEZA
             int i = 0;
             // Keeps an element only while it is at least the filter element at the same running
             // position. That position advances only on a kept element, and once it reaches the
-            // filter's length nothing more is kept.
-            return data.Where(e => i >= filterArray.Count() ? false : (e>=filterArray.ToArray()[i] ? (i++) + 1== i : false));
+            // filter's length nothing more is kept. The result is taken at once, so the running
+            // position is used only once.
+            return data.Where(e => i >= filterArray.Count() ? false : (e>=filterArray.ToArray()[i] ? (i++) + 1== i : false)).ToList();
         }
 
         public static double SDev(this IEnumerable<double> Data)
