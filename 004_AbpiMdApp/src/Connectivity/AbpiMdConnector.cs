@@ -67,9 +67,9 @@ namespace AbpiMdApp.Connectivity
                     int.TryParse(new string(FirmwareString.SkipWhile(e => e != '.').Skip(1).TakeWhile(e => char.IsNumber(e)).ToArray()), out int dataMinor);
                     this.Minor = dataMinor;
 
-                    // Skips as many characters as the printed major and minor plus the dot, so
-                    // "1.36-wave" gives Branch "-wave", dash included, and "1.36" gives "".
-                    this.Branch = new string(FirmwareString.Skip(Major.ToString().Length + Minor.ToString().Length + 1).ToArray());
+                    // Skips the major, the dot and the minor's digits as written, so "1.36-wave" and
+                    // "1.05-wave" give Branch "-wave", dash included, and "1.36" gives "".
+                    this.Branch = new string(FirmwareString.SkipWhile(e => e != '.').Skip(1).SkipWhile(e => char.IsNumber(e)).ToArray());
 
                 }
                 catch
@@ -370,7 +370,7 @@ namespace AbpiMdApp.Connectivity
             {
                 dataProcessor = new SerialDataProcessor(serial);
                 dataProcessor.DataReceived += dataProcessor_DataReceived;
-                dataProcessor.Error += Error;
+                dataProcessor.Error += (s, ev) => Error?.Invoke(s, ev);
                 StartAcquisition();
                 serial.DiscardInBuffer();
                 // ConnectAsync sets only the field, so reassigning through the property raises
@@ -441,6 +441,7 @@ namespace AbpiMdApp.Connectivity
                 if (WasSignalClear == false)
                 {
                     App.Log.Info("Could not free buffer in 70 seconds, aborting.");
+                    serial.Close();
                     return;
                 }
 
@@ -460,6 +461,7 @@ namespace AbpiMdApp.Connectivity
                     {
                         App.Log.Info(Localization.Get("CouldNotConnect"));
                         MessageBox.Show(Localization.Get("CouldNotConnect"));
+                        serial.Close();
                         return;
                     }
                 }
@@ -538,12 +540,18 @@ namespace AbpiMdApp.Connectivity
                         this.calibrationData = GetDefaultCalibrationData();
                     }
 
-                    // Field only. The notification is raised in FinishConnecting.
-                    connected = true;
+                    // Field only. The notification is raised in FinishConnecting. Without calibration
+                    // data no sample can be converted, so the connect fails.
+                    connected = calibrationData != null;
                 }
                 catch (Exception ex)
                 {
                     App.Log.Warn("Connecting to the device failed.", ex);
+                }
+                // A failed connect releases the port, so that a later connect can open it again.
+                if (!connected)
+                {
+                    serial.Close();
                 }
             }
             else
@@ -642,7 +650,7 @@ namespace AbpiMdApp.Connectivity
             }
             else
             {
-                if (worker.IsBusy == true)
+                if (worker?.IsBusy == true)
                 {
                     worker.CancelAsync();
                     IsConnecting = false;
@@ -797,7 +805,6 @@ namespace AbpiMdApp.Connectivity
                             return state;
                         }
                         System.Threading.Thread.Sleep(500);
-                        start = DateTime.Now;
                     }
                     catch (Exception ex)
                     {

@@ -44,7 +44,7 @@ namespace AbpiMdApp.Connectivity
                     // Devices points to a contiguous native array. Element i sits i *
                     // Marshal.SizeOf(DeviceData_t) bytes in.
                     dev = (DeviceData_t)Marshal.PtrToStructure(
-                        new IntPtr(deviceData.Devices.ToInt32() + (i * size)),
+                        new IntPtr(deviceData.Devices.ToInt64() + (i * size)),
                         typeof(DeviceData_t));
                     port[i] = new COMPort();
                     port[i].portName = Marshal.PtrToStringAnsi(dev.COMPort);

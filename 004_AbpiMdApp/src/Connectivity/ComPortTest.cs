@@ -24,6 +24,9 @@ namespace AbpiMdApp.Connectivity
         [DllImport("kernel32.dll")]
         static extern FileType GetFileType(IntPtr hFile);
 
+        [DllImport("kernel32.dll", SetLastError = true)]
+        static extern bool CloseHandle(IntPtr hObject);
+
         /// <summary>
         /// Values GetFileType returns. ToString prints the name, or the number for any other value.
         /// </summary>
@@ -51,6 +54,7 @@ namespace AbpiMdApp.Connectivity
             }
             var porttype = GetFileType(h);
             App.Log.Info("File " + portpath + " reports its type as: " + porttype.ToString());
+            CloseHandle(h);
         }
     }
 }

@@ -107,7 +107,7 @@ namespace AbpiMdApp.Connectivity {
             try
             {
                 dataProcessor.DataReceived += dataProcessor_DataReceived;
-                dataProcessor.Error += Error;
+                dataProcessor.Error += (s, ev) => Error?.Invoke(s, ev);
                 StartAcquisition();
                 serial.DiscardInBuffer();
                 // Re-raises PropertyChanged for the current value.
@@ -233,9 +233,9 @@ namespace AbpiMdApp.Connectivity {
                     {
                         calibrationData = GetDefaultCalibrationData();
                     }
-                    // Reached only when every step above succeeded. Any exception leaves Connected
-                    // false.
-                    Connected = true;
+                    // Reached only when every step above succeeded. Any exception, or calibration
+                    // data that could not be read, leaves Connected false.
+                    Connected = calibrationData != null;
                 }
                 catch { }
             }
@@ -304,13 +304,15 @@ namespace AbpiMdApp.Connectivity {
         {
             if (Connected)
             {
+                // The processor stops sending; a new connect makes and starts a new one.
+                StopAcquisition();
                 Connected = false;
                 Device.SerialNumber = null;
             }
             else
             {
                 // When not connected, only a running connect worker is cancelled.
-                if (worker.IsBusy)
+                if (worker?.IsBusy == true)
                 {
                     worker.CancelAsync();
                     IsConnecting = false;
@@ -523,9 +525,9 @@ namespace AbpiMdApp.Connectivity {
             }
         }
         /// <summary>
-        /// WriteLine and ReadLine hide the SerialPort members rather than override them. Only calls
-        /// made through a VirtualSerialPort reference reach the processor, which is why
-        /// GetCalibrationData casts.
+        /// WriteLine, ReadLine and DiscardInBuffer hide the SerialPort members rather than override
+        /// them. Only calls made through a VirtualSerialPort reference reach the processor, which is
+        /// why GetCalibrationData casts.
         /// </summary>
         public class VirtualSerialPort : SerialPort
         {
@@ -544,6 +546,11 @@ namespace AbpiMdApp.Connectivity {
             {
                 // Returns the next queued reply without waiting.
                 return proc.VirtualOutput.Dequeue();
+            }
+
+            public new void DiscardInBuffer()
+            {
+                proc.VirtualOutput.Clear();
             }
 
         }

@@ -19,7 +19,7 @@ namespace AbpiMdApp.Connectivity
         /// Set by Ping to hold the loop while it reads the port itself. The loop busy-waits while
         /// it is set.
         /// </summary>
-        public bool shouldPause;
+        public volatile bool shouldPause;
 
         private readonly SerialPort serialPort;
         private Thread worker;
