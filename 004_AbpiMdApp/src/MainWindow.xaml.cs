@@ -531,8 +531,10 @@ public partial class MainWindow : Window, INotifyPropertyChanged
 
             // This call is synchronous, so a pending result is written before NewMeasurement runs.
             // NewMeasurement comes last, so the screen ends on a fresh measurement and not the one
-            // UploadToGDT loaded.
-            TrySync(true);
+            // UploadToGDT loaded. The document models exist only after a login; without one the
+            // result waits for the output watcher or the next start.
+            if (DocumentModel != null)
+                TrySync(true);
             this.Model.NewMeasurement();
         }
 
@@ -739,11 +741,12 @@ public partial class MainWindow : Window, INotifyPropertyChanged
             // older entries of the same owner that were not uploaded yet.
             Model.MeasurementList[0].OwnerId = LoginSettings.WorkingGroupViewModel.SelectedWorkingGroup.OwnerId;
 
-            // The uploads run on a pool thread, one after another, and read MeasurementList while
-            // enumerating it.
+            // The uploads run on a pool thread, one after another, over the entries picked here on
+            // the UI thread, so that list changes meanwhile do not disturb them.
+            var toUpload = Model.MeasurementList.Where(f => !f.UploadedTomRECORDS && f.OwnerId == LoginSettings.WorkingGroupViewModel.SelectedWorkingGroup.OwnerId).ToList();
             Task t = new Task(() =>
             {
-                foreach (var measurement in Model.MeasurementList.Where(f => !f.UploadedTomRECORDS && f.OwnerId == LoginSettings.WorkingGroupViewModel.SelectedWorkingGroup.OwnerId))
+                foreach (var measurement in toUpload)
                 {
                     try
                     {
@@ -875,8 +878,9 @@ public partial class MainWindow : Window, INotifyPropertyChanged
                     System.Windows.MessageBox.Show(Localization.Get("GDTOutputExistsError"));
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                App.Log.Warn("Could not write the GDT output file.", ex);
             }
         }
         DataSerializer.SaveObject(Measurement, Measurement.Id, LoginSettings.UserName);
@@ -1241,9 +1245,9 @@ public partial class MainWindow : Window, INotifyPropertyChanged
 
                 string destinationFile = Path.Combine(configInfo.FullName, fileName);
 
-                // A file of the same name already in the folder is reused as is; the new source
-                // file is not copied over it.
-                if (!File.Exists(destinationFile))
+                // The chosen file is copied over one of the same name already in the folder, unless
+                // it is that file itself.
+                if (!string.Equals(Path.GetFullPath(sourceFile), destinationFile, StringComparison.OrdinalIgnoreCase))
                 {
                     File.Copy(sourceFile, destinationFile, true);
                 }
@@ -1804,6 +1808,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged
                 error = Environment.NewLine + "As both ABI values are lower than 0.9 or missing, a dependable result PWV value cannot be calculated.";
             }
             System.Windows.MessageBox.Show(Localization.Get("PWVInsufficientData") + error);
+            calcChange.Dispose();
             return;
         }
         PWVDialog pwv = new PWVDialog(data);
