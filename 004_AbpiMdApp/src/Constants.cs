@@ -16,7 +16,7 @@ namespace AbpiMdApp
             public static readonly SolidColorBrush InterfaceErrorRed = new SolidColorBrush(Color.FromRgb(226, 167, 161));
             public static readonly SolidColorBrush InterfaceWarningYellow = new SolidColorBrush(Color.FromRgb(255, 250, 133));
             public static readonly SolidColorBrush InterfaceOkGreen = new SolidColorBrush(Color.FromRgb(213, 226, 170));
-            public static readonly SolidColorBrush Transparent = Transparent;
+            public static readonly SolidColorBrush Transparent = new SolidColorBrush(Color.FromArgb(0, 255, 255, 255));
         }
 
 

@@ -163,7 +163,7 @@ namespace AbpiMdApp
         public double? PWVValue
         {
             get { return _PWVValue; }
-            set { _PWVValue = value; NotifyPropertyChanged("PWVValue"); }
+            set { _PWVValue = value; NotifyPropertyChanged("PWVValue"); NotifyPropertyChanged("HasValue"); }
 
         }
 

@@ -925,6 +925,7 @@ namespace AbpiMdApp
                 // finished first.
                 renderer.RenderPage(g, 1);
                 g.Dispose();
+                gfx.Dispose();
 
                 return bmp;
             }

@@ -156,7 +156,8 @@ namespace AbpiMdApp
         }
 
         private bool printDetails = true;
-        [ProtoMember(10)]
+        // Its default is true, so protobuf-net writes false and a reload keeps it.
+        [ProtoMember(10), DefaultValue(true)]
         public bool PrintDetails
         {
             get { return printDetails; }
@@ -179,9 +180,9 @@ namespace AbpiMdApp
         private bool printReferenceScale = true;
         /// <summary>
         /// Optional so that data saved before this member existed still loads. In that case the
-        /// field keeps its initializer, true.
+        /// field keeps its initializer, true, which is also its default, so false is written.
         /// </summary>
-        [ProtoMember(12, IsRequired = false)]
+        [ProtoMember(12, IsRequired = false), DefaultValue(true)]
         public bool PrintReferenceScale
         {
             get { return printReferenceScale; }

@@ -102,11 +102,11 @@ namespace AbpiMdApp
                 return filteredPoints;
             }
             // Any assignment rebuilds the list from MeasurementPoints and raises CanCalculatePWV,
-            // which depends on its count. When synchronized, the raw copy is taken only while the
-            // cache is null; otherwise the trimmed path below runs.
+            // which depends on its count. When synchronized, the raw copy is taken, as in the
+            // getter; otherwise the trimmed path below runs.
             set
             {
-                if (Synchronized && filteredPoints == null)
+                if (Synchronized)
                 {
                     filteredPoints = MeasurementPoints.ToList();
                     NotifyPropertyChanged("CanCalculatePWV");

@@ -119,9 +119,9 @@ namespace AbpiMdApp
             set
             {
                 // Assignment rebuilds the list from MeasurementPoints and the deflation bounds. A
-                // Synchronized record takes the raw copy only while nothing is cached; otherwise
-                // it is windowed and detrended like any other record.
-                if (Synchronized && filteredPoints == null)
+                // Synchronized record always takes the raw copy, as the getter does; any other
+                // record is windowed and detrended.
+                if (Synchronized)
                 {
                     filteredPoints = MeasurementPoints.ToList();
                     // Bound screens re-read CanCalculatePWV, which depends on the filtered count.

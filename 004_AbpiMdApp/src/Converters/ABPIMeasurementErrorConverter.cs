@@ -86,7 +86,7 @@ namespace AbpiMdApp.Converters
                     {
                         results = ErrorData.ErrorNumberToErrorString((int)MeasurementErrors.SystolicPressureError);
                     }
-                    else
+                    else if (results == string.Empty)
                         return string.Format(numberFormat, values[0]);
 
 

@@ -79,25 +79,24 @@ namespace AbpiMdApp.Export
                 sheet.WriteCell(i, 'I', (string)itemC.Convert(new object[] { item.EndBrachialPressure.SystolicPressure, item.MeasurementErrors.BrachialError }, typeof(string), "{0,3}/Systolic", CultureInfo.InvariantCulture));
                 sheet.WriteCell(i, 'J', (string)itemC.Convert(new object[] { item.EndBrachialPressure.MeanPressure, item.MeasurementErrors.BrachialError }, typeof(string), "{0,3}/Mean", CultureInfo.InvariantCulture));
                 sheet.WriteCell(i, 'K', (string)itemC.Convert(new object[] { item.EndBrachialPressure.DiastolicPressure, item.MeasurementErrors.BrachialError }, typeof(string), "{0,3}/Diastolic", CultureInfo.InvariantCulture));
-                // The arm columns above still use the original brachial error. Zeroing happens
-                // only after them, so the ankle, ABI, DCBP and SPAMP columns of a brachial-only
-                // record are formatted as if error-free.
+                // The arm columns above still use the original brachial error. The zeroed copy
+                // is used only after them, so the ankle, ABI, DCBP and SPAMP columns of a
+                // brachial-only record are formatted as if error-free; the record keeps its errors.
+                ErrorData errors = item.MeasurementErrors;
                 if (item.IsBrachialOnly)
                 {
-                    item.MeasurementErrors.BrachialError = 0;
-                    item.MeasurementErrors.LeftAnkleError = 0;
-                    item.MeasurementErrors.RightAnkleError = 0;
+                    errors = new ErrorData() { BrachialError = 0, LeftAnkleError = 0, RightAnkleError = 0 };
                 }
-                sheet.WriteCell(i, 'L', (string)itemC.Convert(new object[] { item.EndLeftAnklePressure.SystolicPressure, item.MeasurementErrors.LeftAnkleError }, typeof(string), "{0,3}/Systolic", CultureInfo.InvariantCulture));
-                sheet.WriteCell(i, 'M', (string)itemC.Convert(new object[] { item.EndLeftAnklePressure.MeanPressure, item.MeasurementErrors.LeftAnkleError }, typeof(string), "{0,3}/Mean", CultureInfo.InvariantCulture));
-                sheet.WriteCell(i, 'N', (string)itemC.Convert(new object[] { item.EndLeftAnklePressure.DiastolicPressure, item.MeasurementErrors.LeftAnkleError }, typeof(string), "{0,3}/Diastolic", CultureInfo.InvariantCulture));
-                sheet.WriteCell(i, 'O', (string)itemC.Convert(new object[] { item.EndRightAnklePressure.SystolicPressure, item.MeasurementErrors.RightAnkleError }, typeof(string), "{0,3}/Systolic", CultureInfo.InvariantCulture));
-                sheet.WriteCell(i, 'P', (string)itemC.Convert(new object[] { item.EndRightAnklePressure.MeanPressure, item.MeasurementErrors.RightAnkleError }, typeof(string), "{0,3}/Mean", CultureInfo.InvariantCulture));
-                sheet.WriteCell(i, 'Q', (string)itemC.Convert(new object[] { item.EndRightAnklePressure.DiastolicPressure, item.MeasurementErrors.RightAnkleError }, typeof(string), "{0,3}/Diastolic", CultureInfo.InvariantCulture));
-                sheet.WriteCell(i, 'R', (string)csrC.Convert(new object[] { item.LeftAbpi, item.MeasurementErrors.BrachialError, item.MeasurementErrors.LeftAnkleError }, typeof(string), "{0,3}", CultureInfo.InvariantCulture));
-                sheet.WriteCell(i, 'S', (string)csrC.Convert(new object[] { item.RightAbpi, item.MeasurementErrors.BrachialError, item.MeasurementErrors.RightAnkleError }, typeof(string), "{0,3}", CultureInfo.InvariantCulture));
-                sheet.WriteCell(i, 'T', (string)alamC.Convert(new object[] { item.DCBP, item.MeasurementErrors.BrachialError, item.EndBrachialPressure.DiastolicPressure }, typeof(string), null, CultureInfo.InvariantCulture));
-                sheet.WriteCell(i, 'U', (string)alamC.Convert(new object[] { item.SPAMP, item.MeasurementErrors.BrachialError, item.EndBrachialPressure.DiastolicPressure }, typeof(string), "{0}", CultureInfo.InvariantCulture));
+                sheet.WriteCell(i, 'L', (string)itemC.Convert(new object[] { item.EndLeftAnklePressure.SystolicPressure, errors.LeftAnkleError }, typeof(string), "{0,3}/Systolic", CultureInfo.InvariantCulture));
+                sheet.WriteCell(i, 'M', (string)itemC.Convert(new object[] { item.EndLeftAnklePressure.MeanPressure, errors.LeftAnkleError }, typeof(string), "{0,3}/Mean", CultureInfo.InvariantCulture));
+                sheet.WriteCell(i, 'N', (string)itemC.Convert(new object[] { item.EndLeftAnklePressure.DiastolicPressure, errors.LeftAnkleError }, typeof(string), "{0,3}/Diastolic", CultureInfo.InvariantCulture));
+                sheet.WriteCell(i, 'O', (string)itemC.Convert(new object[] { item.EndRightAnklePressure.SystolicPressure, errors.RightAnkleError }, typeof(string), "{0,3}/Systolic", CultureInfo.InvariantCulture));
+                sheet.WriteCell(i, 'P', (string)itemC.Convert(new object[] { item.EndRightAnklePressure.MeanPressure, errors.RightAnkleError }, typeof(string), "{0,3}/Mean", CultureInfo.InvariantCulture));
+                sheet.WriteCell(i, 'Q', (string)itemC.Convert(new object[] { item.EndRightAnklePressure.DiastolicPressure, errors.RightAnkleError }, typeof(string), "{0,3}/Diastolic", CultureInfo.InvariantCulture));
+                sheet.WriteCell(i, 'R', (string)csrC.Convert(new object[] { item.LeftAbpi, errors.BrachialError, errors.LeftAnkleError }, typeof(string), "{0,3}", CultureInfo.InvariantCulture));
+                sheet.WriteCell(i, 'S', (string)csrC.Convert(new object[] { item.RightAbpi, errors.BrachialError, errors.RightAnkleError }, typeof(string), "{0,3}", CultureInfo.InvariantCulture));
+                sheet.WriteCell(i, 'T', (string)alamC.Convert(new object[] { item.DCBP, errors.BrachialError, item.EndBrachialPressure.DiastolicPressure }, typeof(string), null, CultureInfo.InvariantCulture));
+                sheet.WriteCell(i, 'U', (string)alamC.Convert(new object[] { item.SPAMP, errors.BrachialError, item.EndBrachialPressure.DiastolicPressure }, typeof(string), "{0}", CultureInfo.InvariantCulture));
 
                 sheet.WriteCell(i, 'V', item.PWVData?.baPWVValue?.ToString());
                 sheet.WriteCell(i, 'W', item.PWVData?.PWVValue?.ToString());

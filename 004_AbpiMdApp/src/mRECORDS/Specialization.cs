@@ -16,5 +16,10 @@ namespace AbpiMdApp.mRECORDS
         {
             return obj is Specialization && Value == ((Specialization)obj).Value;
         }
+
+        public override int GetHashCode()
+        {
+            return Value?.GetHashCode() ?? 0;
+        }
     }
 }
