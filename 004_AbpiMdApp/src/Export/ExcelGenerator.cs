@@ -82,11 +82,7 @@ namespace AbpiMdApp.Export
                 // The arm columns above still use the original brachial error. The zeroed copy
                 // is used only after them, so the ankle, ABI, DCBP and SPAMP columns of a
                 // brachial-only record are formatted as if error-free; the record keeps its errors.
-                ErrorData errors = item.MeasurementErrors;
-                if (item.IsBrachialOnly)
-                {
-                    errors = new ErrorData() { BrachialError = 0, LeftAnkleError = 0, RightAnkleError = 0 };
-                }
+                ErrorData errors = item.IsBrachialOnly ? new ErrorData() : item.MeasurementErrors;
                 sheet.WriteCell(i, 'L', (string)itemC.Convert(new object[] { item.EndLeftAnklePressure.SystolicPressure, errors.LeftAnkleError }, typeof(string), "{0,3}/Systolic", CultureInfo.InvariantCulture));
                 sheet.WriteCell(i, 'M', (string)itemC.Convert(new object[] { item.EndLeftAnklePressure.MeanPressure, errors.LeftAnkleError }, typeof(string), "{0,3}/Mean", CultureInfo.InvariantCulture));
                 sheet.WriteCell(i, 'N', (string)itemC.Convert(new object[] { item.EndLeftAnklePressure.DiastolicPressure, errors.LeftAnkleError }, typeof(string), "{0,3}/Diastolic", CultureInfo.InvariantCulture));
