@@ -37,7 +37,7 @@ namespace PelraDex.Tests
             string root = Path.Combine(Path.GetTempPath(), "launcher-" + Guid.NewGuid().ToString("N"));
             string launcherDir = Path.Combine(root, "launcher");
             Directory.CreateDirectory(launcherDir);
-            string built = Path.GetDirectoryName(Directory.GetFiles(Path.Combine(RepoRoot(), "001_Launcher", "bin"), "Launcher.exe", SearchOption.AllDirectories)[0]);
+            string built = Path.GetDirectoryName(Directory.GetFiles(Path.Combine(RepoRoot(), "Launcher", "bin"), "Launcher.exe", SearchOption.AllDirectories)[0]);
             foreach (var file in Directory.GetFiles(built))
                 File.Copy(file, Path.Combine(launcherDir, Path.GetFileName(file)));
 
