@@ -21,8 +21,8 @@ namespace PelraDex.Tests
         {
             var result = PWVMath.GetMinMedianDelays(PulseTrain(0), PulseTrain(20), PulseTrain(23));
 
-            Assert.Equal(20, result.MinMeanMedian, 1);
-            Assert.Equal(2.0 / 43, result.MinMedianOver1, 3);
+            Assert.Equal(20, result.MinMedianDelay, 1);
+            Assert.Equal(2.0 / 43, result.OneOverMeanMedianDelay, 3);
         }
 
         [Fact]

@@ -44,9 +44,9 @@ namespace PelraDex.Tests
             PWVMath.MedianResults result = PWVMath.GetMinMedianDelays(
                 TrendRemover.RemoveTrend(arm).ToArray(), TrendRemover.RemoveTrend(left).ToArray(), TrendRemover.RemoveTrend(right).ToArray());
 
-            // MinMeanMedian is the left median (the smaller one); MinMedianOver1 is 2 / (left + right).
-            Assert.Equal(12, result.MinMeanMedian, 2);
-            Assert.Equal(15, 2 / result.MinMedianOver1 - result.MinMeanMedian, 2);
+            // MinMedianDelay is the left median (the smaller one); OneOverMeanMedianDelay is 2 / (left + right).
+            Assert.Equal(12, result.MinMedianDelay, 2);
+            Assert.Equal(15, 2 / result.OneOverMeanMedianDelay - result.MinMedianDelay, 2);
             // Without the detrending the drift hides the pulses' turning points.
             Assert.ThrowsAny<Exception>(() => PWVMath.GetMinMedianDelays(arm.ToArray(), left.ToArray(), right.ToArray()));
         }

@@ -386,7 +386,7 @@ namespace AbpiMdApp
                 PWVMath.MedianResults CalculationOutcome = PWVMath.GetMinMedianDelays(FilteredPoints.Select(e => e.BrachialPressure).ToArray(), FilteredPoints.Select(e => e.LeftAnklePressure).ToArray(), FilteredPoints.Select(e => e.RightAnklePressure).ToArray());
                 // Height.Value relies on Patient.Height having been set just above.
                 PWVData.PWVValue = PWVMath.GetFenleNex(CalculationOutcome, Patient.Height.Value);
-                PWVData.baPWVValue = PWVMath.GetbaPWV(CalculationOutcome.MinMeanMedian, Patient.Height.Value);
+                PWVData.baPWVValue = PWVMath.GetbaPWV(CalculationOutcome.MinMedianDelay, Patient.Height.Value);
                 PWVData.ArterialAge = PWVMath.GetArterialAge(PWVData.PWVValue);
             }
             NotifyPropertyChanged("BrushcfPWV");

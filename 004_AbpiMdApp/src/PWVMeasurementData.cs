@@ -384,7 +384,7 @@ namespace AbpiMdApp
                     var results = PWVMath.GetMinMedianDelays(FilteredPoints.Select(f => f.BrachialPressure).ToArray(),
                         FilteredPoints.Select(f => f.LeftAnklePressure).ToArray(), FilteredPoints.Select(f => f.RightAnklePressure).ToArray());
                     PWVData.PWVValue = PWVMath.GetFenleNex(results, PWVData.Height.Value);
-                    PWVData.baPWVValue = PWVMath.GetbaPWV(results.MinMeanMedian, PWVData.Height.Value);
+                    PWVData.baPWVValue = PWVMath.GetbaPWV(results.MinMedianDelay, PWVData.Height.Value);
             }
         }
 

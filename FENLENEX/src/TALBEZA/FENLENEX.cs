@@ -41,8 +41,8 @@ namespace TALBEZA
             if (data.Count() < 2)
                 throw new Exception("The count must be greater than 2 to diff.");
 
-            List<double> Final = data.ToList();
-            return Final.Select((e, i) => i == 0 ? 0 : e - Final[i-1]);
+            List<double> values = data.ToList();
+            return values.Select((e, i) => i == 0 ? 0 : e - values[i-1]);
         }
 
         public static IEnumerable<double> CheckGreaterThan(this IEnumerable<double> data, IEnumerable<double> filterArray)
@@ -109,7 +109,7 @@ namespace TALBEZA
             int minPos = -1;
             int maxPos = -1;
 
-            List<bool> comp = new List<bool>();
+            List<bool> isMaximum = new List<bool>();
 
             if (lookAhead < 1)
                 return null;
@@ -145,7 +145,7 @@ namespace TALBEZA
                             Type = ExtremeType.Max
                         };
                         result.Extremes.Add(extreme);
-                        comp.Add(true);
+                        isMaximum.Add(true);
                         minValue = data[i];
                         minPos = i;
 
@@ -167,7 +167,7 @@ namespace TALBEZA
                         Type = ExtremeType.Min
                     };
                     result.Extremes.Add(extreme);
-                    comp.Add(false);
+                    isMaximum.Add(false);
                     maxValue = data[i];
                     maxPos = i;
 
@@ -178,11 +178,11 @@ namespace TALBEZA
                 }
             }
 
-            if(comp.Any() == true)
+            if(isMaximum.Any())
             {
                 // Drops the first extreme found, because it was judged from a partial waveform at
                 // the start of the data.
-                if (comp.First() == true)
+                if (isMaximum.First())
                     result.Extremes.Remove(result.Extremes.First(e => e.Type == ExtremeType.Max));
                 else
                     result.Extremes.Remove(result.Extremes.First(e => e.Type == ExtremeType.Min));
@@ -207,36 +207,34 @@ namespace TALBEZA
                 MinMaxSwapped = true;
             }
             int Count = Math.Min(extrema.Minimums.Count(), (MinMaxSwapped ? extrema.Maximums.Count() - 1 : extrema.Maximums.Count()));
-            List<double> MinMedians = new List<double>();
+            List<double> Crossings = new List<double>();
             for (int i = 0; i < Count; i++)
             {
                 int min = extrema.Minimums.ElementAt(i).Index;
-                // Here max is the length of the upstroke from a minimum to its paired peak, not an
-                // index.
-                int max = (MinMaxSwapped ? extrema.Maximums.ElementAt(i + 1).Index : extrema.Maximums.ElementAt(i).Index) - min;
-                List<double> newdata = data.Skip(extrema.Minimums[i].Index).Take(max).ToList();
+                int upstrokeLength = (MinMaxSwapped ? extrema.Maximums.ElementAt(i + 1).Index : extrema.Maximums.ElementAt(i).Index) - min;
+                List<double> upstroke = data.Skip(extrema.Minimums[i].Index).Take(upstrokeLength).ToList();
 
-                List<double> Ys = newdata.Diff().ToList();
+                List<double> Gradients = upstroke.Diff().ToList();
 
                 // get max gradient
-                double MaxY = Ys.Max();
+                double MaxGradient = Gradients.Max();
 
                 // get x of max gradient
-                int MaxX = Ys.IndexOf(MaxY) + min;
+                int MaxGradientX = Gradients.IndexOf(MaxGradient) + min;
 
                 // get y of max gradient
-                double newValue = newdata[Ys.IndexOf(MaxY)];
+                double MaxGradientY = upstroke[Gradients.IndexOf(MaxGradient)];
 
-                // The line through the steepest point has slope MaxY per sample and intercept c.
+                // The line through the steepest point has slope MaxGradient per sample and intercept c.
                 // Solving it for AtY gives the fractional sample index where the tangent reaches
                 // that level.
-                double c = 1 * newValue - (MaxY * MaxX);
-                double newMinLocation = (AtY - c) / MaxY;
+                double c = MaxGradientY - (MaxGradient * MaxGradientX);
+                double Crossing = (AtY - c) / MaxGradient;
 
-                MinMedians.Add(newMinLocation);
+                Crossings.Add(Crossing);
             }
             
-            return MinMedians.ToArray();
+            return Crossings.ToArray();
         }
 
         /// <summary>
@@ -256,31 +254,31 @@ namespace TALBEZA
             }
 
             int Count = Math.Min(extrema.Minimums.Count(), (MinMaxSwapped ? extrema.Maximums.Count() - 1 : extrema.Maximums.Count()));
-            List<double> MinMedians = new List<double>();
+            List<double> Crossings = new List<double>();
             for (int i = 0; i < Count; i++)
             {
                 int min = extrema.Minimums.ElementAt(i).Index;
-                int max = (MinMaxSwapped ? extrema.Maximums.ElementAt(i+1).Index : extrema.Maximums.ElementAt(i).Index) - min;
-                List<double> newdata = data.Skip(extrema.Minimums[i].Index).Take(max).ToList();
+                int upstrokeLength = (MinMaxSwapped ? extrema.Maximums.ElementAt(i+1).Index : extrema.Maximums.ElementAt(i).Index) - min;
+                List<double> upstroke = data.Skip(extrema.Minimums[i].Index).Take(upstrokeLength).ToList();
 
-                List<double> Ys = newdata.Diff().ToList();
+                List<double> Gradients = upstroke.Diff().ToList();
 
                 // get max gradient
-                double MaxY = Ys.Max();
+                double MaxGradient = Gradients.Max();
 
                 // get x of max gradient
-                int MaxX = Ys.IndexOf(MaxY) + min;
+                int MaxGradientX = Gradients.IndexOf(MaxGradient) + min;
 
                 // get y of max gradient
-                double newValue = newdata[Ys.IndexOf(MaxY)];
+                double MaxGradientY = upstroke[Gradients.IndexOf(MaxGradient)];
                 // Returns one foot position for each minimum-to-peak pair.
                 double minValue = data.ElementAt(extrema.Minimums[i].Index); 
-                double c = 1 * newValue - (MaxY * MaxX);
-                double newMinLocation = (minValue - c) / MaxY;
+                double c = MaxGradientY - (MaxGradient * MaxGradientX);
+                double Crossing = (minValue - c) / MaxGradient;
 
-                MinMedians.Add(newMinLocation);
+                Crossings.Add(Crossing);
             }
-            return MinMedians.ToArray();
+            return Crossings.ToArray();
         }
 
         /// <summary>
@@ -296,19 +294,19 @@ namespace TALBEZA
             double[] RightCrossing = ExtrapolateDiffsAtLocalMin(RightLeg);
 
             int Count = Math.Min(ArmCrossing.Count(), LeftCrossing.Count());
-            List<double> Delays = new List<double>();
+            List<double> LeftDelays = new List<double>();
             for(int i = 0; i < Count; i++)
             {
                 try
                 {
-                    double Delay = LeftCrossing.First(e => e > ArmCrossing[i]);
-                    int DelayIndexInList = LeftCrossing.ToList().IndexOf(Delay);
+                    double LegCrossing = LeftCrossing.First(e => e > ArmCrossing[i]);
+                    int LegCrossingIndex = LeftCrossing.ToList().IndexOf(LegCrossing);
 
-                    Delays.Add(Delay - ArmCrossing[i]);
+                    LeftDelays.Add(LegCrossing - ArmCrossing[i]);
 
                     // Stops once the last leg foot has been used, because later arm feet would
                     // have no leg foot to pair with.
-                    if (DelayIndexInList == LeftCrossing.Count() - 1)
+                    if (LegCrossingIndex == LeftCrossing.Count() - 1)
                         break;
                 }
                 catch
@@ -318,15 +316,15 @@ namespace TALBEZA
             }
 
             int CountRight = Math.Min(ArmCrossing.Count(), RightCrossing.Count());
-            List<double> Delays2 = new List<double>();
+            List<double> RightDelays = new List<double>();
             for (int i = 0; i < CountRight; i++)
             {
                 try
                 {
-                    Delays2.Add(RightCrossing.First(e => e > ArmCrossing[i]) - ArmCrossing[i]);
+                    RightDelays.Add(RightCrossing.First(e => e > ArmCrossing[i]) - ArmCrossing[i]);
 
-                    int DelayIndexInList = RightCrossing.ToList().FindIndex(e => e > ArmCrossing[i]);
-                    if (DelayIndexInList == RightCrossing.Count() - 1)
+                    int LegCrossingIndex = RightCrossing.ToList().FindIndex(e => e > ArmCrossing[i]);
+                    if (LegCrossingIndex == RightCrossing.Count() - 1)
                         break;
                 }
                 catch
@@ -335,8 +333,8 @@ namespace TALBEZA
                 }
             }
             // Median throws when fewer than two delays were collected.
-            var LeftMedian = Delays.Median();
-            var RightMedian = Delays2.Median();
+            var LeftMedian = LeftDelays.Median();
+            var RightMedian = RightDelays.Median();
 
             // A left and right median that differ by 5 or more samples rejects the reading.
             if (Math.Abs(LeftMedian - RightMedian) >= 5)
@@ -353,17 +351,14 @@ namespace TALBEZA
             double LeftMedianDelay { get; set; }
             double RightMedianDelay { get; set; }
             public double PatientHeight { get; set; }
-            /// <summary>
-            /// Despite the name, this is the smaller of the two leg medians.
-            /// </summary>
-            public double MinMeanMedian
+            public double MinMedianDelay
             {
                 get
                 {
                     return Math.Min(LeftMedianDelay, RightMedianDelay);
                 }
             }
-            public double MinMedianOver1
+            public double OneOverMeanMedianDelay
             {
                 get
                 {
@@ -372,11 +367,11 @@ namespace TALBEZA
                     return 2.0 / (LeftMedianDelay + RightMedianDelay);
                 }
             }
-            public double MinMedianOverH
+            public double HeightOverMeanMedianDelay
             {
                 get
                 {
-                    return MinMedianOver1 * PatientHeight;
+                    return OneOverMeanMedianDelay * PatientHeight;
                 }
             }
         }
@@ -393,17 +388,17 @@ namespace TALBEZA
             double[] RightCrossing = ExtrapolateDiffsAtY(RightLeg, 0);
 
             int Count = Math.Min(ArmCrossing.Count(), LeftCrossing.Count());
-            List<double> Delays = new List<double>();
+            List<double> LeftDelays = new List<double>();
             for (int i = 0; i < Count; i++)
             {
                 try
                 {
-                    double Delay = LeftCrossing.First(e => e > ArmCrossing[i]);
-                    int DelayIndexInList = LeftCrossing.ToList().IndexOf(Delay);
+                    double LegCrossing = LeftCrossing.First(e => e > ArmCrossing[i]);
+                    int LegCrossingIndex = LeftCrossing.ToList().IndexOf(LegCrossing);
 
-                    Delays.Add(Delay - ArmCrossing[i]);
+                    LeftDelays.Add(LegCrossing - ArmCrossing[i]);
 
-                    if (DelayIndexInList == LeftCrossing.Count() - 1)
+                    if (LegCrossingIndex == LeftCrossing.Count() - 1)
                         break;
                 }
                 catch
@@ -413,15 +408,15 @@ namespace TALBEZA
             }
 
             int CountRight = Math.Min(ArmCrossing.Count(), RightCrossing.Count());
-            List<double> Delays2 = new List<double>();
+            List<double> RightDelays = new List<double>();
             for (int i = 0; i < CountRight; i++)
             {
                 try
                 {
-                    Delays2.Add(RightCrossing.First(e => e > ArmCrossing[i]) - ArmCrossing[i]);
+                    RightDelays.Add(RightCrossing.First(e => e > ArmCrossing[i]) - ArmCrossing[i]);
 
-                    int DelayIndexInList = RightCrossing.ToList().FindIndex(e => e > ArmCrossing[i]);
-                    if (DelayIndexInList == RightCrossing.Count() - 1)
+                    int LegCrossingIndex = RightCrossing.ToList().FindIndex(e => e > ArmCrossing[i]);
+                    if (LegCrossingIndex == RightCrossing.Count() - 1)
                         break;
                 }
                 catch
@@ -430,8 +425,8 @@ namespace TALBEZA
                 }
             }
 
-            var LeftAvg = Delays.Average();
-            var RightAvg = Delays2.Average();
+            var LeftAvg = LeftDelays.Average();
+            var RightAvg = RightDelays.Average();
              
             return Math.Min(LeftAvg, RightAvg);
         }
@@ -457,7 +452,7 @@ namespace TALBEZA
         }
 
         /// <summary>
-        /// Sets PatientHeight on the passed-in results as a side effect, which MinMedianOverH
+        /// Sets PatientHeight on the passed-in results as a side effect, which HeightOverMeanMedianDelay
         /// needs.
         /// </summary>
         public static double GetFenleNex(MedianResults medianResults, double Height)
@@ -471,11 +466,11 @@ namespace TALBEZA
             double H_age_gradient = -0.0779;
              
 
-            double DelayPart = delaygradient * medianResults.MinMedianOver1;
-            double heightpart = heightgradient * medianResults.MinMedianOverH;
+            double DelayPart = delaygradient * medianResults.OneOverMeanMedianDelay;
+            double heightOverDelayPart = heightgradient * medianResults.HeightOverMeanMedianDelay;
             double HeightPart = Height * H_age_gradient;
 
-            return constant + DelayPart + heightpart + HeightPart;
+            return constant + DelayPart + heightOverDelayPart + HeightPart;
         }
 
         public static double GetArterialAge(double? cfPWV)
