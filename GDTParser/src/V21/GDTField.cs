@@ -45,26 +45,26 @@ namespace GDTParser.V21
 				return false;
 			}
 
-			if (!int.TryParse(Line.Substring(0, 3), out int objectLength) || !Enum.TryParse(Line.Substring(3, 4), out GDTFieldEnum objectIdentifier))
+			if (!int.TryParse(Line.Substring(0, 3), out int lengthInDocument) || !Enum.TryParse(Line.Substring(3, 4), out GDTFieldEnum fieldCode))
 			{
 				return false;
 			}
 
 			// The length prefix counts the whole line including the CRLF. The line must therefore
 			// be passed in with its line break still attached.
-			if (objectLength != Line.Length)
+			if (lengthInDocument != Line.Length)
 			{
 				return false;
 			}
 
-			if (!Enum.IsDefined(typeof(GDTFieldEnum), objectIdentifier))
+			if (!Enum.IsDefined(typeof(GDTFieldEnum), fieldCode))
 			{
 				return false;
 			}
 
 			// TrimEnd removes the line break, and also any trailing spaces in the content.
 			var content = Line.Substring(7).TrimEnd();
-			Result = new GDTField(content, objectIdentifier);
+			Result = new GDTField(content, fieldCode);
 
 			return true;
 		}

@@ -110,9 +110,7 @@ namespace GDTParser.V30
             {
                 if (fields.FirstOrDefault(e => Enum.GetName(typeof(GDTFieldCode), e.GDTFieldCode) == Prefix + property.Name) != null)
                 {
-                    int result;
-                    var returnresult = Int32.TryParse(fields.FirstOrDefault(e => Enum.GetName(typeof(GDTFieldCode), e.GDTFieldCode) == Prefix + property.Name).Content, out result) ? result : 0;
-                    property.SetValue(this, returnresult, null);
+                    property.SetValue(this, Int32.TryParse(fields.FirstOrDefault(e => Enum.GetName(typeof(GDTFieldCode), e.GDTFieldCode) == Prefix + property.Name).Content, out int result) ? result : 0, null);
                 }
             }
 
@@ -122,9 +120,7 @@ namespace GDTParser.V30
             {
                 if (fields.FirstOrDefault(e => Enum.GetName(typeof(GDTFieldCode), e.GDTFieldCode) == Prefix + property.Name) != null)
                 {
-                    Single result;
-                    var returnresult = Single.TryParse(fields.FirstOrDefault(e => Enum.GetName(typeof(GDTFieldCode), e.GDTFieldCode) == Prefix + property.Name).Content, out result) ? result : 0;
-                    property.SetValue(this, returnresult, null);
+                    property.SetValue(this, Single.TryParse(fields.FirstOrDefault(e => Enum.GetName(typeof(GDTFieldCode), e.GDTFieldCode) == Prefix + property.Name).Content, out Single result) ? result : 0, null);
                 }
             }
 
@@ -225,9 +221,8 @@ namespace GDTParser.V30
             // identifier and three data fields give four entries, so "5" is written.
             fields.Add(new GDTField((fields.Count() + 1).ToString(), GDTFieldCode.ObjectIdentifierEnd));
 
-            GDTObject o;
             // The result of this call is ignored; whatever TryParse puts into o is returned.
-            var ret = GDTObject.TryParse(fields, out o);
+            GDTObject.TryParse(fields, out GDTObject o);
             return o;
         }
     }

@@ -42,11 +42,11 @@ namespace GDTParser.V30
                 return false;
             }
 
-            GDTField firstObject = ObjectData.First();
-            GDTField lastObject = ObjectData.Last();
+            GDTField firstField = ObjectData.First();
+            GDTField lastField = ObjectData.Last();
 
-            if (firstObject.GDTFieldCode != GDTFieldCode.ObjectIdentifier ||
-                lastObject.GDTFieldCode != GDTFieldCode.ObjectIdentifierEnd)
+            if (firstField.GDTFieldCode != GDTFieldCode.ObjectIdentifier ||
+                lastField.GDTFieldCode != GDTFieldCode.ObjectIdentifierEnd)
             {
                 return false;
             }
@@ -54,9 +54,9 @@ namespace GDTParser.V30
             string objectType = GDTObjectType.Unknown;
             // An unrecognised type name still yields a valid block, only with ObjectType left
             // Unknown.
-            if (GDTObjectType.Contains(firstObject.Content))
+            if (GDTObjectType.Contains(firstField.Content))
             {
-                objectType = firstObject.Content;
+                objectType = firstField.Content;
             }
 
             // The list is kept by reference, not copied, so later changes to it show in the block.

@@ -109,10 +109,10 @@ namespace GDTParser.V30
                 // A record needs at least its identifier and one further field.
                 if (fieldList.Count() <= 1) { return false; }
 
-                GDTField firstObject = fieldList.First();
-                GDTField lastObject = fieldList.Last();
+                GDTField firstField = fieldList.First();
+                GDTField lastField = fieldList.Last();
 
-                if (firstObject.GDTFieldCode != GDTFieldCode.RecordIdentifier)
+                if (firstField.GDTFieldCode != GDTFieldCode.RecordIdentifier)
                 {
                     return false;
                 }
@@ -120,29 +120,29 @@ namespace GDTParser.V30
                 if (!IgnoreStandard)
                 {
                     // GDT has a format constraint to have the length of the fields at the end for correct transmission
-                    if (lastObject.GDTFieldCode != GDTFieldCode.RecordEnd)
+                    if (lastField.GDTFieldCode != GDTFieldCode.RecordEnd)
                     {
                         return false;
                     }
 
-                    if (!int.TryParse(lastObject.Content, out int fieldLength))
+                    if (!int.TryParse(lastField.Content, out int fieldCount))
                     {
                         return false; // tried to parse string into interger but could not do so
                     }
 
                     // The end field holds the number of fields in the record, counting itself.
-                    if (fieldLength != fieldList.Count())
+                    if (fieldCount != fieldList.Count())
                     {
                         return false;  // number of fields here not the length of the transmitted record
                     }
                 }
 
-                if (!Enum.TryParse(firstObject.Content, out GDTRecordType Type))
+                if (!Enum.TryParse(firstField.Content, out GDTRecordType parsedType))
                 {
                     return false; // tried to parse string into enum but could not do so
                 }
 
-                if (!Enum.IsDefined(typeof(GDTRecordType), Type))
+                if (!Enum.IsDefined(typeof(GDTRecordType), parsedType))
                 {
                     return false; // parsedType is not a valid one but just in between of max and min
                 }
@@ -152,25 +152,25 @@ namespace GDTParser.V30
 
                 // Blocks are cut lazily from the field list: skip to an opening field, then take
                 // fields up to the closing one.
-                IEnumerable<GDTField> importantMasterFields = fieldList.AsEnumerable();
+                IEnumerable<GDTField> remainingFields = fieldList.AsEnumerable();
 
-                while (importantMasterFields.Any())
+                while (remainingFields.Any())
                 {
-                    importantMasterFields = importantMasterFields.SkipWhile(e => e.GDTFieldCode != GDTFieldCode.ObjectIdentifier);
+                    remainingFields = remainingFields.SkipWhile(e => e.GDTFieldCode != GDTFieldCode.ObjectIdentifier);
                     // TakeWhile stops before the closing field, so one more field is taken to hand
                     // the block on with its end field.
-                    var importantFields = importantMasterFields.TakeWhile(e => e.GDTFieldCode != GDTFieldCode.ObjectIdentifierEnd);
+                    var blockFields = remainingFields.TakeWhile(e => e.GDTFieldCode != GDTFieldCode.ObjectIdentifierEnd);
 
                     // If no opening field remains, the skipped sequence is empty and the loop
                     // ends.
-                    if (importantFields.Count() > 0)
+                    if (blockFields.Count() > 0)
                     {
-                        if (GDTObject.TryParse(importantMasterFields.Take(importantFields.Count() + 1).ToList(), out GDTObject objectResult))
+                        if (GDTObject.TryParse(remainingFields.Take(blockFields.Count() + 1).ToList(), out GDTObject objectResult))
                         {
                             objectList.Add(objectResult);
                         }
 
-                        importantMasterFields = importantMasterFields.Skip(importantFields.Count());
+                        remainingFields = remainingFields.Skip(blockFields.Count());
                     }
                 }
 
@@ -178,7 +178,7 @@ namespace GDTParser.V30
                 // either in Fields or in DiscoveredObjects, and ToMessage writes it once.
                 fieldList.RemoveAll(e => e.GDTFieldCode == GDTFieldCode.RecordIdentifier || e.GDTFieldCode == GDTFieldCode.RecordEnd || e.GDTFieldCode == GDTFieldCode.LengthOfRecord || objectList.Any(o => o.ObjectData.Contains(e)));
 
-                result = new GDTRecord(fieldList, objectList, Type);
+                result = new GDTRecord(fieldList, objectList, parsedType);
 
                 return true;
             }
