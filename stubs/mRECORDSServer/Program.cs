@@ -1,5 +1,5 @@
 // Stand-in for the mRECORDS cloud service (sign-in and measurement upload; the real service is not available).
-// It answers the requests of 004_AbpiMdApp/src/mRECORDS/mRECORDSExtensions.cs and mCLOUDUploader.cs on the
+// It answers the requests of AbpiMdApp/src/mRECORDS/mRECORDSExtensions.cs and mCLOUDUploader.cs on the
 // address in the program's settings (http://127.0.0.1:5080/):
 //   POST oauth2/token                           password grant; for a user with a phone number a second step with sms_code
 //   GET  api/current_user                       the signed-in user
