@@ -82,7 +82,7 @@ namespace AbpiMdApp
                     var TrimmedMeasurementPoints = MeasurementPoints.Skip(DeflationStartSample + 300).Take(DeflationEndSample - DeflationStartSample - 100).ToList();
                     var BrachialPressure = TrendRemover.RemoveTrend(TrimmedMeasurementPoints.Select(e => e.BrachialPressure).ToList());
                     var LeftAnklePressure = TrendRemover.RemoveTrend(TrimmedMeasurementPoints.Select(e => e.LeftAnklePressure).ToList());
-                    var RighteAnklePressure = TrendRemover.RemoveTrend(TrimmedMeasurementPoints.Select(e => e.RightAnklePressure).ToList());
+                    var RightAnklePressure = TrendRemover.RemoveTrend(TrimmedMeasurementPoints.Select(e => e.RightAnklePressure).ToList());
                     List<MeasurementSample> TempFilteredPoints = new List<MeasurementSample>();
 
                     // Left and right are indexed by the brachial count, so all three detrended
@@ -93,7 +93,7 @@ namespace AbpiMdApp
                         {
                             BrachialPressure = BrachialPressure[i],
                             LeftAnklePressure = LeftAnklePressure[i],
-                            RightAnklePressure = RighteAnklePressure[i]
+                            RightAnklePressure = RightAnklePressure[i]
                         });
                     }
 
@@ -115,7 +115,7 @@ namespace AbpiMdApp
                 var TrimmedMeasurementPoints = MeasurementPoints.Skip(DeflationStartSample + 300).Take(DeflationEndSample - DeflationStartSample - 100).ToList();
                 var BrachialPressure = TrendRemover.RemoveTrend(TrimmedMeasurementPoints.Select(e => e.BrachialPressure).ToList());
                 var LeftAnklePressure = TrendRemover.RemoveTrend(TrimmedMeasurementPoints.Select(e => e.LeftAnklePressure).ToList());
-                var RighteAnklePressure = TrendRemover.RemoveTrend(TrimmedMeasurementPoints.Select(e => e.RightAnklePressure).ToList());
+                var RightAnklePressure = TrendRemover.RemoveTrend(TrimmedMeasurementPoints.Select(e => e.RightAnklePressure).ToList());
                 List<MeasurementSample> TempFilteredPoints = new List<MeasurementSample>();
 
                 for (int i = 0; i < BrachialPressure.Count; i++)
@@ -124,7 +124,7 @@ namespace AbpiMdApp
                     {
                         BrachialPressure = BrachialPressure[i],
                         LeftAnklePressure = LeftAnklePressure[i],
-                        RightAnklePressure = RighteAnklePressure[i]
+                        RightAnklePressure = RightAnklePressure[i]
                     });
                 }
 
@@ -399,9 +399,9 @@ namespace AbpiMdApp
             // error, and -101 means there were no deflation samples. CanCalculateDCBP accepts only
             // -200 or values of zero and above.
             int DCBPValue = -200;
-            int SPampInputValue = -200;
+            int SPAMPValue = -200;
             var DeflationMeasurementPoints = GetArmDeflationRawValues();
-            var DeflationMeasurementPointsLeftAnkle = TrendRemover.RemoveTrend(MeasurementPoints.Skip(DeflationStartSample).Take(DeflationEndSample-DeflationStartSample).Select(e => e.RawBrachialPressure).ToList()).Select(e => (float)e).ToArray();
+            var DeflationOscillationPoints = TrendRemover.RemoveTrend(MeasurementPoints.Skip(DeflationStartSample).Take(DeflationEndSample-DeflationStartSample).Select(e => e.RawBrachialPressure).ToList()).Select(e => (float)e).ToArray();
 
             if (NewMeasurement)
             {
@@ -411,7 +411,7 @@ namespace AbpiMdApp
                 // is reassigned. Example: 2000 deflation samples give 1650 arm values, and 1650 of
                 // the 1700 remaining second-array values.
                 DeflationMeasurementPoints = DeflationMeasurementPoints.Skip(350).Take(DeflationMeasurementPoints.Count() - 350).ToArray();
-                DeflationMeasurementPointsLeftAnkle = DeflationMeasurementPointsLeftAnkle.Skip(300).Take(DeflationMeasurementPoints.Count()).ToArray();
+                DeflationOscillationPoints = DeflationOscillationPoints.Skip(300).Take(DeflationMeasurementPoints.Count()).ToArray();
             }
 
             if (DeflationMeasurementPoints.Length > 0)
@@ -419,8 +419,8 @@ namespace AbpiMdApp
                 // Convert.ToUInt32 throws OverflowException for negative values, and these
                 // conversions run before the try block. Rounded end pressures and HeartRate must
                 // therefore be zero or more.
-                uint SystolicBP = Convert.ToUInt32(Math.Round(EndBrachialPressure.DiastolicPressure));
-                uint DiastolicBP = Convert.ToUInt32(Math.Round(EndBrachialPressure.SystolicPressure));
+                uint DiastolicBP = Convert.ToUInt32(Math.Round(EndBrachialPressure.DiastolicPressure));
+                uint SystolicBP = Convert.ToUInt32(Math.Round(EndBrachialPressure.SystolicPressure));
                 uint MEANBP = Convert.ToUInt32(Math.Round(EndBrachialPressure.MeanPressure));
                 uint HeartRateValue = Convert.ToUInt32(HeartRate);
                 if (MeasurementErrors.BrachialError > 0 || MeasurementErrors.LeftAnkleError > 0 || MeasurementErrors.RightAnkleError > 0)
@@ -436,15 +436,15 @@ namespace AbpiMdApp
                 // only the handles whose Alloc succeeded, and the arrays stay pinned no longer
                 // than the native call.
                 GCHandle DeflationPtr = new GCHandle();
-                GCHandle DeflationPtrLeftAnkle = new GCHandle();
+                GCHandle DeflationOscillationPtr = new GCHandle();
                 try
                 {
                     DeflationPtr = GCHandle.Alloc(DeflationMeasurementPoints, GCHandleType.Pinned);
-                    DeflationPtrLeftAnkle = GCHandle.Alloc(DeflationMeasurementPointsLeftAnkle, GCHandleType.Pinned);
+                    DeflationOscillationPtr = GCHandle.Alloc(DeflationOscillationPoints, GCHandleType.Pinned);
 
                     // The native routine is given only the arm array's count, so the second pinned
                     // array must hold at least that many floats.
-                    AbpiMdApp.DCBP.DCBP.getDCBP(DeflationPtr.AddrOfPinnedObject(), DeflationPtrLeftAnkle.AddrOfPinnedObject(), DeflationMeasurementPoints.Count(), SystolicBP, DiastolicBP, MEANBP, HeartRateValue, ref DCBPValue, ref SPampInputValue);
+                    AbpiMdApp.DCBP.DCBP.getDCBP(DeflationPtr.AddrOfPinnedObject(), DeflationOscillationPtr.AddrOfPinnedObject(), DeflationMeasurementPoints.Count(), DiastolicBP, SystolicBP, MEANBP, HeartRateValue, ref DCBPValue, ref SPAMPValue);
 
                 }
                 catch
@@ -455,18 +455,18 @@ namespace AbpiMdApp
                 {
                     if (DeflationPtr.IsAllocated)
                         DeflationPtr.Free();
-                    if (DeflationPtrLeftAnkle.IsAllocated)
-                        DeflationPtrLeftAnkle.Free();
+                    if (DeflationOscillationPtr.IsAllocated)
+                        DeflationOscillationPtr.Free();
                 }
             }
             else
             {
                 DCBPValue = -101;
-                SPampInputValue = -101;
+                SPAMPValue = -101;
             }
             // Assigning through the properties raises CanCalculateDCBP for both values.
             DCBP = DCBPValue;
-            SPAMP = SPampInputValue;
+            SPAMP = SPAMPValue;
             NotifyPropertyChanged("BrushcfPWV");
             NotifyPropertyChanged("BrushSPamp");
             DataSerializer.SaveObject(this, Id);
@@ -501,7 +501,7 @@ namespace AbpiMdApp
             get
             {
                 if((DCBP == -200 || DCBP >= 0) &&
-                (SPAMP == -200 || SPAMP >= 0) && IsBrachialOnly == false)
+                (SPAMP == -200 || SPAMP >= 0) && !IsBrachialOnly)
                     return true;
                 else
                     return false;

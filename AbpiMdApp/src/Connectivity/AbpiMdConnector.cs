@@ -21,8 +21,8 @@ namespace AbpiMdApp.Connectivity
         /// Compared with the first four characters of the SWVERSION reply, read as a number, so
         /// "1.36-wave" passes and "1.35" does not.
         /// </summary>
-        private const double MinimumSWVersionForGetState = 1.36;
-        private const double MinimumSWVersionForGetCaliXChannel = 1.2;
+        protected const double MinimumSWVersionForGetState = 1.36;
+        protected const double MinimumSWVersionForGetCaliXChannel = 1.2;
 
         public bool DeviceUpdateAvailable
         {
@@ -283,12 +283,12 @@ namespace AbpiMdApp.Connectivity
         {
             ComList comPortObject = new ComList();
 
-            foreach (COMPort y in comPortObject.getComPorts())
+            foreach (COMPort port in comPortObject.getComPorts())
             {
-                Console.Write("{0} {1} {2} {3} {4}\n", y.portName, y.portFriendly, y.instanceID, y.busReportedDeviceDesc, y.isABPI);
-                if (y.isABPI == true)
+                Console.Write("{0} {1} {2} {3} {4}\n", port.portName, port.portFriendly, port.instanceID, port.busReportedDeviceDesc, port.isABPI);
+                if (port.isABPI)
                 {
-                    return new AbpiMdDevice { SerialPort = y.portName };
+                    return new AbpiMdDevice { SerialPort = port.portName };
                 }
             }
 
@@ -438,7 +438,7 @@ namespace AbpiMdApp.Connectivity
                     }
                 }
 
-                if (WasSignalClear == false)
+                if (!WasSignalClear)
                 {
                     App.Log.Info("Could not free buffer in 70 seconds, aborting.");
                     serial.Close();
@@ -465,12 +465,12 @@ namespace AbpiMdApp.Connectivity
                         return;
                     }
                 }
-                else if (signal_present == true)
+                else if (signal_present)
                 {
                     int counter = 0;
-                    int timout = 60;
-                    DateTime initiale = DateTime.Now;
-                    while ((DateTime.Now - initiale).TotalSeconds < timout && counter < 5)
+                    int timeout = 60;
+                    DateTime linesStart = DateTime.Now;
+                    while ((DateTime.Now - linesStart).TotalSeconds < timeout && counter < 5)
                     {
                         try
                         {
@@ -633,7 +633,7 @@ namespace AbpiMdApp.Connectivity
             {
                 try
                 {
-                    if (serial.IsOpen == true)
+                    if (serial.IsOpen)
                     {
                         serial.Close();
                     }
@@ -660,7 +660,7 @@ namespace AbpiMdApp.Connectivity
                 try
                 {
                     App.Log.Info("Trying to close serial.");
-                    if (serial.IsOpen == true)
+                    if (serial.IsOpen)
                     {
                         serial.Close();
                     }
@@ -785,7 +785,7 @@ namespace AbpiMdApp.Connectivity
                 {
                     try
                     {
-                        if (serial.IsOpen == false)
+                        if (!serial.IsOpen)
                         {
                             serial.Open();
                         }

@@ -41,19 +41,18 @@ namespace AbpiMdApp.Connectivity
 
         public static void TestPort(string serialPort)
         {
-            string portpath = serialPort;
             // Opens the port path with the Win32 API so its file type can be logged.
-            var h = CreateFile(portpath, 0, 0, IntPtr.Zero, 3, 0x00000080, IntPtr.Zero);
+            var h = CreateFile(serialPort, 0, 0, IntPtr.Zero, 3, 0x00000080, IntPtr.Zero);
             // CreateFile reports failure with -1.
             if (h == (IntPtr)(-1))
             {
                 // Win32Exception() reads the last error, which needs SetLastError = true on the
                 // import.
-                App.Log.Warn("Could not open " + portpath + ": " + new Win32Exception().Message);
+                App.Log.Warn("Could not open " + serialPort + ": " + new Win32Exception().Message);
                 return;
             }
             var porttype = GetFileType(h);
-            App.Log.Info("File " + portpath + " reports its type as: " + porttype.ToString());
+            App.Log.Info("File " + serialPort + " reports its type as: " + porttype.ToString());
             CloseHandle(h);
         }
     }

@@ -157,19 +157,19 @@ namespace AbpiMdApp.Connectivity {
                     return;
                 }
                 //old behavior exemption
-                if (IsVersionCheckCompatible(1.36))
+                if (IsVersionCheckCompatible(MinimumSWVersionForGetState))
                 {
 
                     // Firmware 1.36 or newer: GETSTATUS is polled until it reports IDLE (state 2),
                     // for at most 60 seconds.
-                    int temp = -1;
+                    int state = -1;
                     start = DateTime.Now;
-                    while (!(temp == 2) && ((DateTime.Now - start).TotalSeconds < 60))
+                    while (state != 2 && ((DateTime.Now - start).TotalSeconds < 60))
                     {
-                        temp = GetState();
-                        App.Log.Debug("State: " + temp);
+                        state = GetState();
+                        App.Log.Debug("State: " + state);
                     }
-                    if (temp != 2)
+                    if (state != 2)
                     {
                         MessageBox.Show(Localization.Get("CouldNotConnect"));
                         return;
@@ -225,7 +225,7 @@ namespace AbpiMdApp.Connectivity {
 
                     // Firmware 1.2 or newer reports its own calibration. Older firmware gets the
                     // fixed table.
-                    if (IsVersionCheckCompatible(1.2))
+                    if (IsVersionCheckCompatible(MinimumSWVersionForGetCaliXChannel))
                     {
                         calibrationData = GetCalibrationData(serial);
                     }
@@ -253,22 +253,22 @@ namespace AbpiMdApp.Connectivity {
                 VirtualSerialPort serial = (VirtualSerialPort)serial_tmp;
                 serial.WriteLine("GETCALI");
                 App.Log.Debug("-> GETCALI");
-                string adc0 = serial.ReadLine();
-                App.Log.Debug(adc0);
-                string adc100 = serial.ReadLine();
-                App.Log.Debug(adc100);
-                string adc200 = serial.ReadLine();
-                App.Log.Debug(adc200);
-                var a0s = adc0.Split(' ');
-                var a1s = adc100.Split(' ');
-                var a2s = adc200.Split(' ');
+                string line1 = serial.ReadLine();
+                App.Log.Debug(line1);
+                string line2 = serial.ReadLine();
+                App.Log.Debug(line2);
+                string line3 = serial.ReadLine();
+                App.Log.Debug(line3);
+                var vals1 = line1.Split(' ');
+                var vals2 = line2.Split(' ');
+                var vals3 = line3.Split(' ');
 
                 var cal = new CalibrationData()
                 {
-                    adc0 = new float[3] { float.Parse(a0s[0]), float.Parse(a1s[0]), float.Parse(a2s[0]) },
-                    adc100 = new float[3] { float.Parse(a0s[1]), float.Parse(a1s[1]), float.Parse(a2s[1]) },
-                    adc200 = new float[3] { float.Parse(a0s[2]), float.Parse(a1s[2]), float.Parse(a2s[2]) },
-                    adc300 = new float[3] { float.Parse(a0s[3]), float.Parse(a1s[3]), float.Parse(a2s[3]) },
+                    adc0 = new float[3] { float.Parse(vals1[0]), float.Parse(vals2[0]), float.Parse(vals3[0]) },
+                    adc100 = new float[3] { float.Parse(vals1[1]), float.Parse(vals2[1]), float.Parse(vals3[1]) },
+                    adc200 = new float[3] { float.Parse(vals1[2]), float.Parse(vals2[2]), float.Parse(vals3[2]) },
+                    adc300 = new float[3] { float.Parse(vals1[3]), float.Parse(vals2[3]), float.Parse(vals3[3]) },
                     Offset = new int[4]
                 };
                 return cal;
@@ -430,24 +430,24 @@ namespace AbpiMdApp.Connectivity {
                 App.Log.Debug("-> " + command);
                 DateTime start = DateTime.Now;
                 double timeout = 1;
-                bool working = false;
+                bool found = false;
                 string res;
                 float v;
-                while ((DateTime.Now - start).TotalSeconds < timeout && !working)
+                while ((DateTime.Now - start).TotalSeconds < timeout && !found)
                 {
                     try
                     {
                         res = serial.ReadLine();
                         if(float.TryParse(res.Substring(0,4), NumberStyles.Any, CultureInfo.InvariantCulture, out v) && v >= version)
                         {
-                            working = true;
+                            found = true;
                             break;
                         }
                         
                     }
                     catch { }
                 }
-                return working;
+                return found;
             }
             catch { return false; }
         }

@@ -42,7 +42,7 @@ namespace AbpiMdApp.Connectivity
 
         public virtual void Start()
         {
-            if (_working == false)
+            if (!_working)
             {
                 _working = true;
                 worker = new Thread(DoJob);
@@ -61,7 +61,7 @@ namespace AbpiMdApp.Connectivity
 
         public virtual void Close()
         {
-            if (serialPort.IsOpen == true)
+            if (serialPort.IsOpen)
             {
                 serialPort.Close();
             }
@@ -107,7 +107,7 @@ namespace AbpiMdApp.Connectivity
                 catch (InvalidOperationException ex)
                 {
                     // A closed port ends the loop and raises Error once.
-                    if (_working == true)
+                    if (_working)
                     {
                         _working = false;
                         Error(this, EventArgs.Empty);
@@ -117,7 +117,7 @@ namespace AbpiMdApp.Connectivity
                 {
                     // Other failures discard pending input and raise Error, but the loop keeps
                     // running.
-                    if (_working == true)
+                    if (_working)
                     {
                         try
                         {

@@ -82,9 +82,9 @@ namespace AbpiMdApp.DCBP
                 {
                     // If the export is missing this returns IntPtr.Zero and
                     // GetDelegateForFunctionPointer throws, which lands in the -100 branch.
-                    IntPtr DynParamea = GetProcAddress(DCBPLibPtr, "getDCBP");
+                    IntPtr getDCBPAddress = GetProcAddress(DCBPLibPtr, "getDCBP");
 
-                    getDCBPDelegate getDCBP = Marshal.GetDelegateForFunctionPointer(DynParamea, typeof(getDCBPDelegate)) as getDCBPDelegate;
+                    getDCBPDelegate getDCBP = Marshal.GetDelegateForFunctionPointer(getDCBPAddress, typeof(getDCBPDelegate)) as getDCBPDelegate;
 
                     getDCBP(curve_during_deflation, curve_oscilation, length_curves, DBP, SBP, MAP, HR, ref DCBP, ref SPAMP);
                 }
