@@ -19,8 +19,7 @@ namespace AbpiMdApp
             {
                 WebClient client = new WebClient();
 
-                string result = client.DownloadString(Properties.Settings.Default.ip_address_server);
-                return result;
+                return client.DownloadString(Properties.Settings.Default.ip_address_server);
             }
             catch { return "Unknown"; }
         }

@@ -148,33 +148,33 @@ public partial class MainWindow : Window, INotifyPropertyChanged
 
     public void LocalizeInterface(string Language)
     {
-        System.Globalization.CultureInfo c = null;
+        System.Globalization.CultureInfo culture = null;
 
         try
         {
             // The culture is taken from the SelectedLanguage property, while the Language
             // parameter is only what gets saved. An unknown key or culture name throws and falls
             // back to en-GB.
-            c = System.Globalization.CultureInfo.GetCultureInfo(MainWindow.ShortToValidLanguageList[SelectedLanguage]);
+            culture = System.Globalization.CultureInfo.GetCultureInfo(MainWindow.ShortToValidLanguageList[SelectedLanguage]);
 
-            if (c == null)
+            if (culture == null)
             {
-                c = System.Globalization.CultureInfo.GetCultureInfo("en-GB");
+                culture = System.Globalization.CultureInfo.GetCultureInfo("en-GB");
             }
         }
         catch (Exception)
         {
-            c = System.Globalization.CultureInfo.GetCultureInfo("en-GB");
+            culture = System.Globalization.CultureInfo.GetCultureInfo("en-GB");
         }
 
-        WPFLocalizeExtension.Engine.LocalizeDictionary.Instance.Culture = c;
-        AutoUpdaterDotNET.AutoUpdater.CurrentCulture = c;
+        WPFLocalizeExtension.Engine.LocalizeDictionary.Instance.Culture = culture;
+        AutoUpdaterDotNET.AutoUpdater.CurrentCulture = culture;
 
         // The language is saved on every set, including the startup set that reloads the stored
         // value.
         SaveLanguageSettings(Language);
         this.InvalidateVisual();
-        ((PropertyChangedTemplate)this.ReportUserInterfaceViewModel).NotifyPropertyChanged((string)null);
+        this.ReportUserInterfaceViewModel.NotifyPropertyChanged((string)null);
         if (this.Model != null)
         {
             if (this.Model.Measurement != null)
@@ -415,12 +415,6 @@ public partial class MainWindow : Window, INotifyPropertyChanged
         mRECORDSSMSBox.PasswordChanged += (s, e) => LoginSettings.SmsCode = mRECORDSSMSBox.Password;
 
         #region ImplementAutoUpdater
-
-        string directoryPath = System.Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-        string subPath = @"GARRIDOR\PelraDex US";
-        string executablePath = "PelraDex.exe";
-        var path = System.IO.Path.Combine(directoryPath, subPath, executablePath);
-        var targetDir = System.IO.Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 
         AutoUpdaterDotNET.AutoUpdater.Start(AbpiMdApp.Properties.Settings.Default.mrecords_update_server, null);
         AutoUpdaterDotNET.AutoUpdater.ShowRemindLaterButton = true;
@@ -834,7 +828,6 @@ public partial class MainWindow : Window, INotifyPropertyChanged
             toTransfer.SoftwareName = "PelraDex";
             toTransfer.SoftwareReleaseState = string.Format("{0}", System.Reflection.Assembly.GetExecutingAssembly().GetName().Version);
             toTransfer.TestName = Model.Measurement.InputRequest.TestId;
-            toTransfer.DeviceAndMethodSpecificField = toTransfer.DeviceAndMethodSpecificField;
             toTransfer.TestStatus = "Final";
             toTransfer.TreatmentDataDaySaved = Model.Measurement.MeasureStart;
             toTransfer.TreatmentDataTimeSaved = Model.Measurement.MeasureStart;
@@ -1355,11 +1348,11 @@ public partial class MainWindow : Window, INotifyPropertyChanged
             string filenameChart1 = System.IO.Path.GetTempFileName();
             string filenameChart2 = System.IO.Path.GetTempFileName();
             string filenameChart3 = System.IO.Path.GetTempFileName();
-            int value = 800;
+            int chartSize = 800;
 
-            plot1.SaveBitmap(filenameChart1, value, value, OxyColor.FromRgb(255, 255, 255));
-            plot2.SaveBitmap(filenameChart2, value, value, OxyColor.FromRgb(255, 255, 255));
-            plot3.SaveBitmap(filenameChart3, value, value, OxyColor.FromRgb(255, 255, 255));
+            plot1.SaveBitmap(filenameChart1, chartSize, chartSize, OxyColor.FromRgb(255, 255, 255));
+            plot2.SaveBitmap(filenameChart2, chartSize, chartSize, OxyColor.FromRgb(255, 255, 255));
+            plot3.SaveBitmap(filenameChart3, chartSize, chartSize, OxyColor.FromRgb(255, 255, 255));
 
             this.DocumentModel.Measurement.ChartImages = new[] { filenameChart1, filenameChart2, filenameChart3 };
         }
@@ -1386,8 +1379,6 @@ public partial class MainWindow : Window, INotifyPropertyChanged
 
             string filenameChart1 = System.IO.Path.GetTempFileName();
 
-            double value = Math.Max(plotBrachial.ActualHeight, plotBrachial.ActualWidth);
-
             plotBrachial.SaveBitmap(filenameChart1, 800, 800, OxyColor.FromRgb(255, 255, 255));
 
             this.DocumentBrachialModel.Measurement.ChartImages = filenameChart1;
@@ -1412,15 +1403,15 @@ public partial class MainWindow : Window, INotifyPropertyChanged
 
     private void ExportXls_MouseUp(object sender, MouseButtonEventArgs e)
     {
-        SaveFileDialog folderBrowser = new SaveFileDialog
+        SaveFileDialog saveFileDialog = new SaveFileDialog
         {
             Title = Localization.Get("ChooseReportFileName"),
             Filter = "Excel Workbook (*.xls)|*.xls",
         };
 
-        if (folderBrowser.ShowDialog().GetValueOrDefault())
+        if (saveFileDialog.ShowDialog().GetValueOrDefault())
         {
-            ExcelGenerator.Export(this.Model.MeasurementList, folderBrowser.FileName);
+            ExcelGenerator.Export(this.Model.MeasurementList, saveFileDialog.FileName);
         }
     }
 
@@ -1443,9 +1434,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged
 
     private void PrintButtonReport_MouseUp(object sender, MouseButtonEventArgs e)
     {
-        System.Windows.Forms.PrintDialog printDialog = new System.Windows.Forms.PrintDialog();
-        printDialog.UseEXDialog = true;
-        using (System.Windows.Forms.PrintDialog dialog = printDialog)
+        using (System.Windows.Forms.PrintDialog dialog = new System.Windows.Forms.PrintDialog { UseEXDialog = true })
         {
             if (dialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
@@ -1463,21 +1452,21 @@ public partial class MainWindow : Window, INotifyPropertyChanged
 
     private void ExportPdfReport_MouseUp(object sender, MouseButtonEventArgs e)
     {
-        SaveFileDialog folderBrowser = new SaveFileDialog
+        SaveFileDialog saveFileDialog = new SaveFileDialog
         {
             Title = Localization.Get("ChooseReportFileName"),
             Filter = "PDF File (*.pdf)|*.pdf",
         };
 
-        if (folderBrowser.ShowDialog().GetValueOrDefault())
+        if (saveFileDialog.ShowDialog().GetValueOrDefault())
         {
             if (!this.Model.Measurement.IsBrachialOnly)
             {
-                DocumentGenerator.SavePdf(this.DocumentModel, folderBrowser.FileName);
+                DocumentGenerator.SavePdf(this.DocumentModel, saveFileDialog.FileName);
             }
             else
             {
-                DocumentGenerator.SavePdf(this.DocumentBrachialModel, folderBrowser.FileName);
+                DocumentGenerator.SavePdf(this.DocumentBrachialModel, saveFileDialog.FileName);
             }
             this.Exporting = false;
         }
@@ -1499,8 +1488,8 @@ public partial class MainWindow : Window, INotifyPropertyChanged
         if (entry.GetType() != typeof(MeasurementData)) return;
 
         MeasurementData m = (MeasurementData)entry;
-        this.Model.MeasurementList.Remove((MeasurementData)((ContentControl)sender).DataContext);
-        this.Model.FilteredMeasurementList.Remove((MeasurementData)((ContentControl)sender).DataContext);
+        this.Model.MeasurementList.Remove(m);
+        this.Model.FilteredMeasurementList.Remove(m);
 
         DataSerializer.RemoveObject(m, m.Id, "");
 
@@ -1585,9 +1574,9 @@ public partial class MainWindow : Window, INotifyPropertyChanged
     /// </summary>
     private void TrySync(bool Synchronous = false)
     {
-        MeasurementData measurementsToSync = Model.MeasurementList.FirstOrDefault(e => e.HasNotBeenGDTSynced && e.InputRequest != null);
+        MeasurementData measurementToSync = Model.MeasurementList.FirstOrDefault(e => e.HasNotBeenGDTSynced && e.InputRequest != null);
 
-        if (measurementsToSync != null)
+        if (measurementToSync != null)
         {
             // The thread only hands off to the UI dispatcher, so the caller does not wait.
             // Exceptions are swallowed. The synchronous path blocks until UploadToGDT has
@@ -1600,7 +1589,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged
                             {
                                 System.Windows.Application.Current.Dispatcher.Invoke(new System.Action(() =>
                                 {
-                                    UploadToGDT(measurementsToSync, true);
+                                    UploadToGDT(measurementToSync, true);
                                 }));
                             }
                             catch (Exception)
@@ -1611,7 +1600,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged
             {
                 System.Windows.Application.Current.Dispatcher.Invoke(new System.Action(() =>
                          {
-                             UploadToGDT(measurementsToSync, true);
+                             UploadToGDT(measurementToSync, true);
                          }));
             }
         }
@@ -1827,7 +1816,6 @@ public partial class MainWindow : Window, INotifyPropertyChanged
     {
         var data = (MeasurementData)((ContentControl)sender).Tag;
 
-        string error = string.Empty;
         data.CalculateDCBP(false);
         DataSerializer.SaveObject(data, data.Id, LoginSettings.UserName);
     }
@@ -2163,7 +2151,7 @@ public partial class MainWindow : Window, INotifyPropertyChanged
         Extensions.EntityHelper<ReportMetadataViewModel, ReportMetadataViewModel>.Copy(ctrl.Tag as ReportMetadataViewModel, rep);
         ReportUserInterfaceViewModel = rep;
         // Charts are passed as null for archived reports.
-        PrintoutFormViewModel = new PrintoutFormViewModel(ReportUserInterfaceViewModel, DocumentModel.Institution, ReportUserInterfaceViewModel?.ReportId, (MeasurementChartsViewModel)null);
+        PrintoutFormViewModel = new PrintoutFormViewModel(ReportUserInterfaceViewModel, DocumentModel.Institution, ReportUserInterfaceViewModel?.ReportId, null);
         AdvancedReport_Page1.Model = PrintoutFormViewModel;
         AdvancedReport_Page2.Model = PrintoutFormViewModel;
 
