@@ -23,14 +23,14 @@ namespace AbpiMdApp.Converters
             
             try
             {
-                int leftArmError = (int)values[1];
-                int rigthArmError = (int)values[2];
+                int brachialError = (int)values[1];
+                int ankleError = (int)values[2];
 
                 string results = string.Empty;
 
-                // The index is shown only when both arms have no error. It is parsed with the
-                // invariant culture, and an unparsable or zero value gives "N/A".
-                if (leftArmError == 0 && rigthArmError == 0) // good measurement
+                // The index is shown only when neither the arm nor the ankle has an error. It is
+                // parsed with the invariant culture, and an unparsable or zero value gives "N/A".
+                if (brachialError == 0 && ankleError == 0) // good measurement
                 {
 
                     if (float.TryParse(values[0].ToString(), NumberStyles.Any, CultureInfo.InvariantCulture,  out var value))
@@ -50,39 +50,39 @@ namespace AbpiMdApp.Converters
                 }
                 else // bad measurement
                 {
-                    List<MeasurementErrors> ToRemoveLeft = ErrorData.ErrorNumberToErrorList(leftArmError);
-                    List<MeasurementErrors> ToRemoveRight = ErrorData.ErrorNumberToErrorList(rigthArmError);
+                    List<MeasurementErrors> brachialErrors = ErrorData.ErrorNumberToErrorList(brachialError);
+                    List<MeasurementErrors> ankleErrors = ErrorData.ErrorNumberToErrorList(ankleError);
 
                     // This message is overwritten by any match in the chain below; it survives
                     // only when none of those bits is set.
-                    if (ToRemoveLeft.Any(x => x == MeasurementErrors.HeartRateError) || ToRemoveRight.Any(x => x == MeasurementErrors.HeartRateError))
+                    if (brachialErrors.Any(x => x == MeasurementErrors.HeartRateError) || ankleErrors.Any(x => x == MeasurementErrors.HeartRateError))
                     {
                         results = ErrorData.ErrorNumberToErrorString((int)MeasurementErrors.HeartRateError);
                     }
 
-                    // An error on either arm blanks the shared index. The first matching flag in
+                    // An error on the arm or the ankle blanks the index. The first matching flag in
                     // this order decides which single message is shown.
-                    if (ToRemoveLeft.Any(x => x == MeasurementErrors.AnomalyDetected) || ToRemoveRight.Any(x => x == MeasurementErrors.AnomalyDetected))
+                    if (brachialErrors.Any(x => x == MeasurementErrors.AnomalyDetected) || ankleErrors.Any(x => x == MeasurementErrors.AnomalyDetected))
                     {
                         results = ErrorData.ErrorNumberToErrorString((int)MeasurementErrors.AnomalyDetected);
                     }
-                    else if (ToRemoveLeft.Any(x => x == MeasurementErrors.NoOscillations) || ToRemoveRight.Any(x => x == MeasurementErrors.NoOscillations))
+                    else if (brachialErrors.Any(x => x == MeasurementErrors.NoOscillations) || ankleErrors.Any(x => x == MeasurementErrors.NoOscillations))
                     {
                         results = ErrorData.ErrorNumberToErrorString((int)MeasurementErrors.NoOscillations);
                     }
-                    else if (ToRemoveLeft.Any(x => x == MeasurementErrors.Underinflated) || ToRemoveRight.Any(x => x == MeasurementErrors.Underinflated))
+                    else if (brachialErrors.Any(x => x == MeasurementErrors.Underinflated) || ankleErrors.Any(x => x == MeasurementErrors.Underinflated))
                     {
                         results = ErrorData.ErrorNumberToErrorString((int)MeasurementErrors.Underinflated);
                     }
-                    else if (ToRemoveLeft.Any(x => x == MeasurementErrors.SpikeDetected) || ToRemoveRight.Any(x => x == MeasurementErrors.SpikeDetected))
+                    else if (brachialErrors.Any(x => x == MeasurementErrors.SpikeDetected) || ankleErrors.Any(x => x == MeasurementErrors.SpikeDetected))
                     {
                         results = ErrorData.ErrorNumberToErrorString((int)MeasurementErrors.SpikeDetected);
                     }
-                    else if (ToRemoveLeft.Any(x => x == MeasurementErrors.AbpiIndexError) || ToRemoveRight.Any(x => x == MeasurementErrors.AbpiIndexError))
+                    else if (brachialErrors.Any(x => x == MeasurementErrors.AbpiIndexError) || ankleErrors.Any(x => x == MeasurementErrors.AbpiIndexError))
                     {
                         results = ErrorData.ErrorNumberToErrorString((int)MeasurementErrors.AbpiIndexError);
                     }
-                    else if (ToRemoveLeft.Any(x => x == MeasurementErrors.SystolicPressureError) || ToRemoveRight.Any(x => x == MeasurementErrors.SystolicPressureError))
+                    else if (brachialErrors.Any(x => x == MeasurementErrors.SystolicPressureError) || ankleErrors.Any(x => x == MeasurementErrors.SystolicPressureError))
                     {
                         results = ErrorData.ErrorNumberToErrorString((int)MeasurementErrors.SystolicPressureError);
                     }

@@ -49,28 +49,28 @@ namespace AbpiMdApp.Converters
                     }
                     else // bad measurement
                     {
-                        var ToRemove = ErrorData.ErrorNumberToErrorList(errorNumber);
+                        var errors = ErrorData.ErrorNumberToErrorList(errorNumber);
 
                         // Same order as the other error converters, but only
                         // DiastolicPressureError counts among the per-value errors; any other bit
                         // shows the generic CBP error.
-                        if (ToRemove.Any(x => x == MeasurementErrors.AnomalyDetected))
+                        if (errors.Any(x => x == MeasurementErrors.AnomalyDetected))
                         {
                             results = ErrorData.ErrorNumberToErrorString((int)MeasurementErrors.AnomalyDetected);
                         }
-                        else if (ToRemove.Any(x => x == MeasurementErrors.NoOscillations))
+                        else if (errors.Any(x => x == MeasurementErrors.NoOscillations))
                         {
                             results = ErrorData.ErrorNumberToErrorString((int)MeasurementErrors.NoOscillations);
                         }
-                        else if (ToRemove.Any(x => x == MeasurementErrors.Underinflated))
+                        else if (errors.Any(x => x == MeasurementErrors.Underinflated))
                         {
                             results = ErrorData.ErrorNumberToErrorString((int)MeasurementErrors.Underinflated);
                         }
-                        else if (ToRemove.Any(x => x == MeasurementErrors.SpikeDetected))
+                        else if (errors.Any(x => x == MeasurementErrors.SpikeDetected))
                         {
                             results = ErrorData.ErrorNumberToErrorString((int)MeasurementErrors.SpikeDetected);
                         }
-                        else if (ToRemove.Any(x => x == MeasurementErrors.DiastolicPressureError))
+                        else if (errors.Any(x => x == MeasurementErrors.DiastolicPressureError))
                         {
                             results = ErrorData.ErrorNumberToErrorString((int)MeasurementErrors.DiastolicPressureError);
                         }

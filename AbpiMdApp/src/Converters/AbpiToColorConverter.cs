@@ -14,17 +14,17 @@ namespace AbpiMdApp.Converters
         /// </summary>
         public object Convert(object value, Type target, object parameter, System.Globalization.CultureInfo culture)
         {
-            double cal = double.Parse(value.ToString());
-            cal = Math.Round(cal, 2);
+            double abpi = double.Parse(value.ToString());
+            abpi = Math.Round(abpi, 2);
 
             // 1.00 to 1.40 inclusive is green; 0.90 < x < 1.00 is yellow; anything else, including
             // exactly 0.90, above 1.40 and 0, is red. For example, 0.995 rounds to 1.00 and is
             // shown green.
-            if(cal <= 1.4 && cal >= 1)
+            if(abpi <= 1.4 && abpi >= 1)
             {
                 return new SolidColorBrush(Color.FromRgb(213, 226, 170));
             }
-            else if(cal < 1 && cal > 0.9)
+            else if(abpi < 1 && abpi > 0.9)
             {
                 return new SolidColorBrush(Color.FromRgb(255,250,133));
             }

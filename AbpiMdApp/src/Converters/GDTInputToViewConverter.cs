@@ -10,31 +10,31 @@ namespace AbpiMdApp.Converters
         {
             if(value is NewTestRequestObject)
             {
-                NewTestRequestObject param = value as NewTestRequestObject;
+                NewTestRequestObject request = value as NewTestRequestObject;
 
                 string patient = string.Empty;
 
-                if (!string.IsNullOrEmpty(param.PatientPrefix))
+                if (!string.IsNullOrEmpty(request.PatientPrefix))
                 {
-                    patient += param.PatientPrefix + " ";
+                    patient += request.PatientPrefix + " ";
                 }
 
                 // Always written, even when both name parts are empty, so the output has at least
                 // the Name line.
-                patient += "Name:\t" + param.PatientName + " " + param.PatientFirstName + Environment.NewLine;
+                patient += "Name:\t" + request.PatientName + " " + request.PatientFirstName + Environment.NewLine;
 
                 // PatientDateOfBirth is nullable; the date uses the current thread's short date
                 // format.
-                if(param.PatientDateOfBirth != null)
+                if(request.PatientDateOfBirth != null)
                 {
-                    patient += "Date of birth:\t" + param.PatientDateOfBirth?.ToShortDateString() + Environment.NewLine;
+                    patient += "Date of birth:\t" + request.PatientDateOfBirth?.ToShortDateString() + Environment.NewLine;
                 }
 
-                if (!string.IsNullOrEmpty(param.PatientSocialSecurityNumber))
+                if (!string.IsNullOrEmpty(request.PatientSocialSecurityNumber))
                 {
                     // The last line gets no trailing NewLine, so there is no blank line at the
                     // end.
-                    patient += "Social security number:\t" + param.PatientSocialSecurityNumber;
+                    patient += "Social security number:\t" + request.PatientSocialSecurityNumber;
                 }
 
                 return patient;

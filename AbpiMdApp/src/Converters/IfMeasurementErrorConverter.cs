@@ -33,24 +33,24 @@ namespace AbpiMdApp.Converters
                 }
                 else // bad measurement
                 {
-                    List<MeasurementErrors> ToRemove = ErrorData.ErrorNumberToErrorList(errorNumber);
+                    List<MeasurementErrors> errors = ErrorData.ErrorNumberToErrorList(errorNumber);
 
                     // Whole-measurement errors are checked first in this fixed order, so they win
                     // over the per-value errors below. Only one message is shown even if several
                     // bits are set.
-                    if (ToRemove.Any(x => x == MeasurementErrors.AnomalyDetected))
+                    if (errors.Any(x => x == MeasurementErrors.AnomalyDetected))
                     {
                         results = ErrorData.ErrorNumberToErrorString((int)MeasurementErrors.AnomalyDetected);
                     }
-                    else if (ToRemove.Any(x => x == MeasurementErrors.NoOscillations))
+                    else if (errors.Any(x => x == MeasurementErrors.NoOscillations))
                     {
                         results = ErrorData.ErrorNumberToErrorString((int)MeasurementErrors.NoOscillations);
                     }
-                    else if (ToRemove.Any(x => x == MeasurementErrors.Underinflated))
+                    else if (errors.Any(x => x == MeasurementErrors.Underinflated))
                     {
                         results = ErrorData.ErrorNumberToErrorString((int)MeasurementErrors.Underinflated);
                     }
-                    else if (ToRemove.Any(x => x == MeasurementErrors.SpikeDetected))
+                    else if (errors.Any(x => x == MeasurementErrors.SpikeDetected))
                     {
                         results = ErrorData.ErrorNumberToErrorString((int)MeasurementErrors.SpikeDetected);
                     }
@@ -62,7 +62,7 @@ namespace AbpiMdApp.Converters
                         switch (bpType)
                         {
                             case "Systolic":
-                                if (ToRemove.Any(x => x == MeasurementErrors.SystolicPressureError))
+                                if (errors.Any(x => x == MeasurementErrors.SystolicPressureError))
                                 {
                                     results = ErrorData.ErrorNumberToErrorString((int)MeasurementErrors.SystolicPressureError);
 
@@ -71,7 +71,7 @@ namespace AbpiMdApp.Converters
                                     return string.Format(numberFormat, values[0]);
                                 break;
                             case "Diastolic":
-                                if (ToRemove.Any(x => x == MeasurementErrors.DiastolicPressureError))
+                                if (errors.Any(x => x == MeasurementErrors.DiastolicPressureError))
                                 {
                                     results = ErrorData.ErrorNumberToErrorString((int)MeasurementErrors.DiastolicPressureError);
 
@@ -80,7 +80,7 @@ namespace AbpiMdApp.Converters
                                     return string.Format(numberFormat, values[0]);
                                 break;
                             case "Mean":
-                                if (ToRemove.Any(x => x == MeasurementErrors.MeanPressureError))
+                                if (errors.Any(x => x == MeasurementErrors.MeanPressureError))
                                 {
                                     results = ErrorData.ErrorNumberToErrorString((int)MeasurementErrors.MeanPressureError);
 
@@ -89,7 +89,7 @@ namespace AbpiMdApp.Converters
                                     return string.Format(numberFormat, values[0]);
                                 break;
                             case "HeartRate":
-                                if (ToRemove.Any(x => x == MeasurementErrors.HeartRateError))
+                                if (errors.Any(x => x == MeasurementErrors.HeartRateError))
                                 {
                                     results = ErrorData.ErrorNumberToErrorString((int)MeasurementErrors.HeartRateError);
 

@@ -51,9 +51,9 @@ namespace AbpiMdApp.Export
 
         private static void AddData(IWorkbook workbook, IList<MeasurementData> data)
         {
-            ABPIMeasurementErrorConverter csrC = new ABPIMeasurementErrorConverter();
-            IfMeasurementErrorConverter itemC = new IfMeasurementErrorConverter();
-            ALAMFormatConverter alamC = new ALAMFormatConverter();
+            ABPIMeasurementErrorConverter abpiConverter = new ABPIMeasurementErrorConverter();
+            IfMeasurementErrorConverter pressureConverter = new IfMeasurementErrorConverter();
+            ALAMFormatConverter alamConverter = new ALAMFormatConverter();
             IWorksheet sheet = workbook.Worksheets[0];
             // The template is laid out for six data rows starting at row 12. Extra rows are
             // inserted at 13 with the formatting of the row above. For example, 10 measurements
@@ -76,23 +76,23 @@ namespace AbpiMdApp.Export
                 sheet.WriteCell(i, 'F', item.Patient.LastName);
                 sheet.WriteCell(i, 'G', item.Patient.DateOfBirth?.ToShortDateString());
                 sheet.WriteCell(i, 'H', item.Patient.Gender?.Description);
-                sheet.WriteCell(i, 'I', (string)itemC.Convert(new object[] { item.EndBrachialPressure.SystolicPressure, item.MeasurementErrors.BrachialError }, typeof(string), "{0,3}/Systolic", CultureInfo.InvariantCulture));
-                sheet.WriteCell(i, 'J', (string)itemC.Convert(new object[] { item.EndBrachialPressure.MeanPressure, item.MeasurementErrors.BrachialError }, typeof(string), "{0,3}/Mean", CultureInfo.InvariantCulture));
-                sheet.WriteCell(i, 'K', (string)itemC.Convert(new object[] { item.EndBrachialPressure.DiastolicPressure, item.MeasurementErrors.BrachialError }, typeof(string), "{0,3}/Diastolic", CultureInfo.InvariantCulture));
+                sheet.WriteCell(i, 'I', (string)pressureConverter.Convert(new object[] { item.EndBrachialPressure.SystolicPressure, item.MeasurementErrors.BrachialError }, typeof(string), "{0,3}/Systolic", CultureInfo.InvariantCulture));
+                sheet.WriteCell(i, 'J', (string)pressureConverter.Convert(new object[] { item.EndBrachialPressure.MeanPressure, item.MeasurementErrors.BrachialError }, typeof(string), "{0,3}/Mean", CultureInfo.InvariantCulture));
+                sheet.WriteCell(i, 'K', (string)pressureConverter.Convert(new object[] { item.EndBrachialPressure.DiastolicPressure, item.MeasurementErrors.BrachialError }, typeof(string), "{0,3}/Diastolic", CultureInfo.InvariantCulture));
                 // The arm columns above still use the original brachial error. The zeroed copy
                 // is used only after them, so the ankle, ABI, DCBP and SPAMP columns of a
                 // brachial-only record are formatted as if error-free; the record keeps its errors.
                 ErrorData errors = item.IsBrachialOnly ? new ErrorData() : item.MeasurementErrors;
-                sheet.WriteCell(i, 'L', (string)itemC.Convert(new object[] { item.EndLeftAnklePressure.SystolicPressure, errors.LeftAnkleError }, typeof(string), "{0,3}/Systolic", CultureInfo.InvariantCulture));
-                sheet.WriteCell(i, 'M', (string)itemC.Convert(new object[] { item.EndLeftAnklePressure.MeanPressure, errors.LeftAnkleError }, typeof(string), "{0,3}/Mean", CultureInfo.InvariantCulture));
-                sheet.WriteCell(i, 'N', (string)itemC.Convert(new object[] { item.EndLeftAnklePressure.DiastolicPressure, errors.LeftAnkleError }, typeof(string), "{0,3}/Diastolic", CultureInfo.InvariantCulture));
-                sheet.WriteCell(i, 'O', (string)itemC.Convert(new object[] { item.EndRightAnklePressure.SystolicPressure, errors.RightAnkleError }, typeof(string), "{0,3}/Systolic", CultureInfo.InvariantCulture));
-                sheet.WriteCell(i, 'P', (string)itemC.Convert(new object[] { item.EndRightAnklePressure.MeanPressure, errors.RightAnkleError }, typeof(string), "{0,3}/Mean", CultureInfo.InvariantCulture));
-                sheet.WriteCell(i, 'Q', (string)itemC.Convert(new object[] { item.EndRightAnklePressure.DiastolicPressure, errors.RightAnkleError }, typeof(string), "{0,3}/Diastolic", CultureInfo.InvariantCulture));
-                sheet.WriteCell(i, 'R', (string)csrC.Convert(new object[] { item.LeftAbpi, errors.BrachialError, errors.LeftAnkleError }, typeof(string), "{0,3}", CultureInfo.InvariantCulture));
-                sheet.WriteCell(i, 'S', (string)csrC.Convert(new object[] { item.RightAbpi, errors.BrachialError, errors.RightAnkleError }, typeof(string), "{0,3}", CultureInfo.InvariantCulture));
-                sheet.WriteCell(i, 'T', (string)alamC.Convert(new object[] { item.DCBP, errors.BrachialError, item.EndBrachialPressure.DiastolicPressure }, typeof(string), null, CultureInfo.InvariantCulture));
-                sheet.WriteCell(i, 'U', (string)alamC.Convert(new object[] { item.SPAMP, errors.BrachialError, item.EndBrachialPressure.DiastolicPressure }, typeof(string), "{0}", CultureInfo.InvariantCulture));
+                sheet.WriteCell(i, 'L', (string)pressureConverter.Convert(new object[] { item.EndLeftAnklePressure.SystolicPressure, errors.LeftAnkleError }, typeof(string), "{0,3}/Systolic", CultureInfo.InvariantCulture));
+                sheet.WriteCell(i, 'M', (string)pressureConverter.Convert(new object[] { item.EndLeftAnklePressure.MeanPressure, errors.LeftAnkleError }, typeof(string), "{0,3}/Mean", CultureInfo.InvariantCulture));
+                sheet.WriteCell(i, 'N', (string)pressureConverter.Convert(new object[] { item.EndLeftAnklePressure.DiastolicPressure, errors.LeftAnkleError }, typeof(string), "{0,3}/Diastolic", CultureInfo.InvariantCulture));
+                sheet.WriteCell(i, 'O', (string)pressureConverter.Convert(new object[] { item.EndRightAnklePressure.SystolicPressure, errors.RightAnkleError }, typeof(string), "{0,3}/Systolic", CultureInfo.InvariantCulture));
+                sheet.WriteCell(i, 'P', (string)pressureConverter.Convert(new object[] { item.EndRightAnklePressure.MeanPressure, errors.RightAnkleError }, typeof(string), "{0,3}/Mean", CultureInfo.InvariantCulture));
+                sheet.WriteCell(i, 'Q', (string)pressureConverter.Convert(new object[] { item.EndRightAnklePressure.DiastolicPressure, errors.RightAnkleError }, typeof(string), "{0,3}/Diastolic", CultureInfo.InvariantCulture));
+                sheet.WriteCell(i, 'R', (string)abpiConverter.Convert(new object[] { item.LeftAbpi, errors.BrachialError, errors.LeftAnkleError }, typeof(string), "{0,3}", CultureInfo.InvariantCulture));
+                sheet.WriteCell(i, 'S', (string)abpiConverter.Convert(new object[] { item.RightAbpi, errors.BrachialError, errors.RightAnkleError }, typeof(string), "{0,3}", CultureInfo.InvariantCulture));
+                sheet.WriteCell(i, 'T', (string)alamConverter.Convert(new object[] { item.DCBP, errors.BrachialError, item.EndBrachialPressure.DiastolicPressure }, typeof(string), null, CultureInfo.InvariantCulture));
+                sheet.WriteCell(i, 'U', (string)alamConverter.Convert(new object[] { item.SPAMP, errors.BrachialError, item.EndBrachialPressure.DiastolicPressure }, typeof(string), "{0}", CultureInfo.InvariantCulture));
 
                 sheet.WriteCell(i, 'V', item.PWVData?.baPWVValue?.ToString());
                 sheet.WriteCell(i, 'W', item.PWVData?.PWVValue?.ToString());
