@@ -104,7 +104,7 @@ namespace AbpiMdApp
                 //  We want the document to be printed on the whole page withou
                 //  having headers or footers. We need to calculate available page width
                 //  for proper element sizing.
-                float pageWith = (float)(document.DefaultPageSetup.PageWidth - document.DefaultPageSetup.LeftMargin - document.DefaultPageSetup.RightMargin);
+                float pageWith = document.DefaultPageSetup.PageWidth - document.DefaultPageSetup.LeftMargin - document.DefaultPageSetup.RightMargin;
 
                 MigraDoc.DocumentObjectModel.Paragraph paragraph;
 
@@ -310,18 +310,18 @@ namespace AbpiMdApp
                     // Each frame keeps its own copy of the "chartSubtitle" paragraph, found again
                     // by tag, because frame2 and frame3 are clones of frame and the variable
                     // chartSubTitlePar points only into the first one.
-                    MigraDoc.DocumentObjectModel.Paragraph p2 = frames[i].Elements.Cast<MigraDoc.DocumentObjectModel.DocumentObject>().FirstOrDefault(e => e is MigraDoc.DocumentObjectModel.Paragraph && (string)e.Tag == "chartSubtitle") as MigraDoc.DocumentObjectModel.Paragraph;
-                    p2.AddText(string.Format("{0}\t", Localization.Get("SystolicPressure")));
+                    MigraDoc.DocumentObjectModel.Paragraph subtitle = frames[i].Elements.Cast<MigraDoc.DocumentObjectModel.DocumentObject>().FirstOrDefault(e => e is MigraDoc.DocumentObjectModel.Paragraph && (string)e.Tag == "chartSubtitle") as MigraDoc.DocumentObjectModel.Paragraph;
+                    subtitle.AddText(string.Format("{0}\t", Localization.Get("SystolicPressure")));
                     var textPressureValue = new IfMeasurementErrorConverter().Convert(new object[] {model.Measurement.SysPressureMeasurement[i], errorScenario}, typeof (string), "{0} mmHg/Systolic", System.Globalization.CultureInfo.CurrentCulture);
-                    p2.AddFormattedText((string) textPressureValue, MigraDoc.DocumentObjectModel.TextFormat.Bold);
-                    p2.AddLineBreak();
-                    p2.AddText(string.Format("{0}\t", Localization.Get("DiastolicPressure")));
+                    subtitle.AddFormattedText((string) textPressureValue, MigraDoc.DocumentObjectModel.TextFormat.Bold);
+                    subtitle.AddLineBreak();
+                    subtitle.AddText(string.Format("{0}\t", Localization.Get("DiastolicPressure")));
                     textPressureValue = new IfMeasurementErrorConverter().Convert(new object[] {model.Measurement.DiaPressureMeasurement[i], errorScenario}, typeof (string), "{0} mmHg/Diastolic", System.Globalization.CultureInfo.CurrentCulture);
-                    p2.AddFormattedText((string)textPressureValue, MigraDoc.DocumentObjectModel.TextFormat.Bold);
-                    p2.AddLineBreak();
-                    p2.AddText(string.Format("{0}\t", Localization.Get("MeanPressure")));
+                    subtitle.AddFormattedText((string)textPressureValue, MigraDoc.DocumentObjectModel.TextFormat.Bold);
+                    subtitle.AddLineBreak();
+                    subtitle.AddText(string.Format("{0}\t", Localization.Get("MeanPressure")));
                     textPressureValue = new IfMeasurementErrorConverter().Convert(new object[] {model.Measurement.MeanPressureMeasurement[i], errorScenario}, typeof (string), "{0} mmHg/Mean", System.Globalization.CultureInfo.CurrentCulture);
-                    p2.AddFormattedText((string)textPressureValue, MigraDoc.DocumentObjectModel.TextFormat.Bold);
+                    subtitle.AddFormattedText((string)textPressureValue, MigraDoc.DocumentObjectModel.TextFormat.Bold);
                     if (!model.Measurement.DisplayNoCharts)
                     {
                         MigraDoc.DocumentObjectModel.Shapes.Image chartImageMigraDoc = (frames[i].Elements.Cast<MigraDoc.DocumentObjectModel.DocumentObject>().FirstOrDefault(e => e is MigraDoc.DocumentObjectModel.Shapes.TextFrame && (string)e.Tag == "insideFrame") as MigraDoc.DocumentObjectModel.Shapes.TextFrame).AddImage(ImageSource.FromFile(model.Measurement.ChartImages[i]));
@@ -552,7 +552,7 @@ namespace AbpiMdApp
                 paragraph.Style = "Heading2";
                 paragraph.Format.Font.Underline = MigraDoc.DocumentObjectModel.Underline.Single;
                 // Replacing "\n" with "\n" leaves the description unchanged.
-                paragraph = paragraph = row2.Cells[0].AddParagraph(model.Description.Replace("\n", "\n"));
+                paragraph = row2.Cells[0].AddParagraph(model.Description.Replace("\n", "\n"));
                 paragraph.Format.Borders.Distance = "10pt";
                 paragraph.Format.LeftIndent = "10pt";
                 paragraph.Format.RightIndent = "10pt";
@@ -578,11 +578,11 @@ namespace AbpiMdApp
                     section.PageSetup.BottomMargin = "1cm";
                     
                     // Five equal columns that match the five rating ranges in the rows below.
-                    scaleTable.AddColumn((float)(pageWith / 5)).Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Center;
-                    scaleTable.AddColumn((float)(pageWith / 5)).Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Center;
-                    scaleTable.AddColumn((float)(pageWith / 5)).Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Center;
-                    scaleTable.AddColumn((float)(pageWith / 5)).Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Center;
-					scaleTable.AddColumn((float)(pageWith / 5)).Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Center;
+                    scaleTable.AddColumn(pageWith / 5).Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Center;
+                    scaleTable.AddColumn(pageWith / 5).Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Center;
+                    scaleTable.AddColumn(pageWith / 5).Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Center;
+                    scaleTable.AddColumn(pageWith / 5).Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Center;
+					scaleTable.AddColumn(pageWith / 5).Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Center;
 					
                     scaleTable.Format.SpaceBefore = 2;
                     scaleTable.Format.SpaceAfter = 2;
@@ -627,7 +627,7 @@ namespace AbpiMdApp
             }
             else
             {
-                var HModel = (DocumentBrachialViewModel)model;
+                var brachialModel = (DocumentBrachialViewModel)model;
                 //  Create a MigraDoc document
                 MigraDoc.DocumentObjectModel.Document document = new MigraDoc.DocumentObjectModel.Document();
 
@@ -641,17 +641,17 @@ namespace AbpiMdApp
                 //  We want the document to be printed on the whole page withou
                 //  having headers or footers. We need to calculate available page width
                 //  for proper element sizing.
-                float pageWith = (float)(document.DefaultPageSetup.PageWidth - document.DefaultPageSetup.LeftMargin - document.DefaultPageSetup.RightMargin);
+                float pageWith = document.DefaultPageSetup.PageWidth - document.DefaultPageSetup.LeftMargin - document.DefaultPageSetup.RightMargin;
 
                 MigraDoc.DocumentObjectModel.Paragraph paragraph;
                 
                 //  Institution details header
-                if (HModel.Institution.PrintDetails)
+                if (brachialModel.Institution.PrintDetails)
                 {
                     document.DefaultPageSetup.TopMargin = 40;
 
                     //  Institution title
-                    paragraph = section.AddParagraph(HModel.Institution.Title, "Heading1");
+                    paragraph = section.AddParagraph(brachialModel.Institution.Title, "Heading1");
 
                     //  Table with logo and address
                     paragraph = section.Headers.Primary.AddParagraph();
@@ -682,9 +682,9 @@ namespace AbpiMdApp
                     paragraph.Format.Alignment = MigraDoc.DocumentObjectModel.ParagraphAlignment.Right;
                     paragraph = section.AddParagraph();
                     paragraph.Style = "Address";
-                    paragraph.AddText(HModel.Institution.Address1 + "\r\n");
-                    paragraph.AddText(HModel.Institution.Address2 + "\r\n");
-                    paragraph.AddText(HModel.Institution.Address3 + "\r\n\r\n");
+                    paragraph.AddText(brachialModel.Institution.Address1 + "\r\n");
+                    paragraph.AddText(brachialModel.Institution.Address2 + "\r\n");
+                    paragraph.AddText(brachialModel.Institution.Address3 + "\r\n\r\n");
                     
                     var tm = new MigraDoc.DocumentObjectModel.TextMeasurement(XGraphics.CreateMeasureContext(new XSize(2000, 2000), XGraphicsUnit.Point, XPageDirection.Downwards), document.Styles["Normal"].Font.Clone());
                     var fieldTitleWidth = (new string[] { Localization.Get("WebShort"), Localization.Get("EMailShort"), Localization.Get("PhoneShort"), Localization.Get("FaxShort" )}).Select(e=> tm.MeasureString(e, MigraDoc.DocumentObjectModel.UnitType.Millimeter).Width).Max();
@@ -695,16 +695,16 @@ namespace AbpiMdApp
 
 
                     // Web
-                    paragraph.AddText(string.Format("{0}:\t{1}\r\n", Localization.Get("WebShort"), HModel.Institution.Web));
+                    paragraph.AddText(string.Format("{0}:\t{1}\r\n", Localization.Get("WebShort"), brachialModel.Institution.Web));
 
                     //  E-mail
-                    paragraph.AddText(string.Format("{0}:\t{1}\r\n", Localization.Get("EMailShort"), HModel.Institution.Email));
+                    paragraph.AddText(string.Format("{0}:\t{1}\r\n", Localization.Get("EMailShort"), brachialModel.Institution.Email));
 
                     //  Phone
-                    paragraph.AddText(string.Format("{0}:\t{1}\r\n", Localization.Get("PhoneShort"), HModel.Institution.Phone));
+                    paragraph.AddText(string.Format("{0}:\t{1}\r\n", Localization.Get("PhoneShort"), brachialModel.Institution.Phone));
 
                     //  Fax
-                    paragraph.AddText(string.Format("{0}:\t{1}\r\n", Localization.Get("FaxShort"), HModel.Institution.Fax));
+                    paragraph.AddText(string.Format("{0}:\t{1}\r\n", Localization.Get("FaxShort"), brachialModel.Institution.Fax));
                 }
                 else
                 {
@@ -723,17 +723,17 @@ namespace AbpiMdApp
                 paragraph = section.AddParagraph();
                 paragraph.Style = "PatientDetails";
                 paragraph.AddText(string.Format("{0} {1}\t{2}:\t{3}\r\n", // Patient's name and measurement date
-                                                HModel.Patient.FirstName,
-                                                HModel.Patient.LastName,
+                                                brachialModel.Patient.FirstName,
+                                                brachialModel.Patient.LastName,
                                                 Localization.Get("Date"),
-                                                HModel.Measurement.Timestamp.ToString(System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.ShortDatePattern)));
+                                                brachialModel.Measurement.Timestamp.ToString(System.Globalization.CultureInfo.CurrentCulture.DateTimeFormat.ShortDatePattern)));
                 paragraph.AddText(string.Format("{0}\t{1}:\t{2}\r\n",   // Address 1 and measurement time
-                                                HModel.Patient.Address1,
+                                                brachialModel.Patient.Address1,
                                                 Localization.Get("Time"),
-                                                HModel.Measurement.Timestamp.ToShortTimeString()));
+                                                brachialModel.Measurement.Timestamp.ToShortTimeString()));
                 paragraph.AddText(string.Format("{0} {1}\t{2}:\t{3}\r\n", // Address 2 and 3 and measurement device
-                                                HModel.Patient.Address2,
-                                                HModel.Patient.Address3,
+                                                brachialModel.Patient.Address2,
+                                                brachialModel.Patient.Address3,
                                                 Localization.Get("MeasurementDevice"),
                                                 "GARRIDOR ABPI MD"));
 
@@ -749,22 +749,22 @@ namespace AbpiMdApp
 
                 // Half the page width; the chart below is 1.5 times this, which is three quarters
                 // of the page, and it is centred.
-                float textFrameWidth = (float)pageWith / 2;
+                float textFrameWidth = pageWith / 2;
 
                 paragraph = section.AddParagraph(string.Format("{0}",
                                                                Localization.Get("Arm")).ToUpper(), "ChartsTitle");
 
 
                 MigraDoc.DocumentObjectModel.Shapes.TextFrame frame = section.AddTextFrame();
-                frame.LineFormat.Width = (MigraDoc.DocumentObjectModel.Unit)0.2;
+                frame.LineFormat.Width = 0.2;
 
                 frame.Width = pageWith;
 
                 frame.WrapFormat.DistanceBottom = "10pt";
-                frame.Height = HModel.Measurement.DisplayNoCharts ? "40pt" : "160pt";
+                frame.Height = brachialModel.Measurement.DisplayNoCharts ? "40pt" : "160pt";
                 // Draw inside frame
                 MigraDoc.DocumentObjectModel.Shapes.TextFrame insideFrame = frame.Elements.AddTextFrame();
-                insideFrame.Height = HModel.Measurement.DisplayNoCharts ? "0pt" : "120pt";
+                insideFrame.Height = brachialModel.Measurement.DisplayNoCharts ? "0pt" : "120pt";
                 insideFrame.Width = pageWith;
                 insideFrame.Tag = "insideFrame";
                 // Draw graph title
@@ -782,19 +782,19 @@ namespace AbpiMdApp
                 chartSubTitlePar.Format.TabStops.AddTabStop(new MigraDoc.DocumentObjectModel.Unit(8, MigraDoc.DocumentObjectModel.UnitType.Centimeter), MigraDoc.DocumentObjectModel.TabAlignment.Right);
 
                 chartSubTitlePar.AddFormattedText(string.Format("{0}", Localization.Get("SystolicPressure")));
-                var textPressureValue = new IfMeasurementErrorConverter().Convert(new object[] { HModel.Measurement.SysPressureMeasurement, HModel.MeasurementData.MeasurementErrors.BrachialError }, typeof(string), "{0} mmHg/Systolic", System.Globalization.CultureInfo.CurrentCulture);
+                var textPressureValue = new IfMeasurementErrorConverter().Convert(new object[] { brachialModel.Measurement.SysPressureMeasurement, brachialModel.MeasurementData.MeasurementErrors.BrachialError }, typeof(string), "{0} mmHg/Systolic", System.Globalization.CultureInfo.CurrentCulture);
                 chartSubTitlePar.AddFormattedText("\t"+ (string)textPressureValue, MigraDoc.DocumentObjectModel.TextFormat.Bold);
                 chartSubTitlePar.AddLineBreak();
                 chartSubTitlePar.AddFormattedText(string.Format("{0}", Localization.Get("DiastolicPressure")));
-                textPressureValue = new IfMeasurementErrorConverter().Convert(new object[] { HModel.Measurement.DiaPressureMeasurement, HModel.MeasurementData.MeasurementErrors.BrachialError }, typeof(string), "{0} mmHg/Diastolic", System.Globalization.CultureInfo.CurrentCulture);
+                textPressureValue = new IfMeasurementErrorConverter().Convert(new object[] { brachialModel.Measurement.DiaPressureMeasurement, brachialModel.MeasurementData.MeasurementErrors.BrachialError }, typeof(string), "{0} mmHg/Diastolic", System.Globalization.CultureInfo.CurrentCulture);
                 chartSubTitlePar.AddFormattedText("\t" + (string)textPressureValue, MigraDoc.DocumentObjectModel.TextFormat.Bold);
                 chartSubTitlePar.AddLineBreak();
                 chartSubTitlePar.AddFormattedText(string.Format("{0}", Localization.Get("MeanPressure")));
-                textPressureValue = new IfMeasurementErrorConverter().Convert(new object[] { HModel.Measurement.MeanPressureMeasurement, HModel.MeasurementData.MeasurementErrors.BrachialError }, typeof(string), "{0} mmHg/Mean", System.Globalization.CultureInfo.CurrentCulture);
+                textPressureValue = new IfMeasurementErrorConverter().Convert(new object[] { brachialModel.Measurement.MeanPressureMeasurement, brachialModel.MeasurementData.MeasurementErrors.BrachialError }, typeof(string), "{0} mmHg/Mean", System.Globalization.CultureInfo.CurrentCulture);
                 chartSubTitlePar.AddFormattedText("\t" + (string)textPressureValue, MigraDoc.DocumentObjectModel.TextFormat.Bold);
-                if (!HModel.Measurement.DisplayNoCharts)
+                if (!brachialModel.Measurement.DisplayNoCharts)
                 {
-                    MigraDoc.DocumentObjectModel.Shapes.Image chartImageMigraDoc = insideFrame.AddImage(ImageSource.FromFile(HModel.Measurement.ChartImages));
+                    MigraDoc.DocumentObjectModel.Shapes.Image chartImageMigraDoc = insideFrame.AddImage(ImageSource.FromFile(brachialModel.Measurement.ChartImages));
                     chartImageMigraDoc.Width = textFrameWidth * 1.5;
                     // This offset centres the chart: with a 460 pt width the image is 345 pt wide
                     // and starts at 57.5 pt.
@@ -808,38 +808,35 @@ namespace AbpiMdApp
                 frame.WrapFormat.Style = MigraDoc.DocumentObjectModel.Shapes.WrapStyle.TopBottom;
 
                 MigraDoc.DocumentObjectModel.Shapes.TextFrame frame4 = section.AddTextFrame();
-                frame4.LineFormat.Width = (MigraDoc.DocumentObjectModel.Unit)0.2;
+                frame4.LineFormat.Width = 0.2;
                 frame4.Width = pageWith;
-                // frame5 is the same object as frame4, not a copy, so the margin and height set
-                // here apply to the one frame that was added.
-                MigraDoc.DocumentObjectModel.Shapes.TextFrame frame5 = frame4;
-                frame5.MarginLeft = 60;
-                frame5.Height = "90pt";
+                frame4.MarginLeft = 60;
+                frame4.Height = "90pt";
 
-                MigraDoc.DocumentObjectModel.Shapes.TextFrame insideFrame1 = frame5.Elements.AddTextFrame();
+                MigraDoc.DocumentObjectModel.Shapes.TextFrame insideFrame1 = frame4.Elements.AddTextFrame();
                 insideFrame1.Width = pageWith * 0.5;
                 // Zero height lets the two frames take the height of their content; the second
                 // frame starts at half the page width, so both sit on one line.
                 insideFrame1.Height = 0;
                 //  Title
                 paragraph = insideFrame1.Elements.AddParagraph(Localization.Get("BrachialPressure"), "ResultTitle");
-                paragraph = insideFrame1.Elements.AddParagraph(HModel.Measurement.BracialPressure, "ResultData");
+                paragraph = insideFrame1.Elements.AddParagraph(brachialModel.Measurement.BracialPressure, "ResultData");
 
-                MigraDoc.DocumentObjectModel.Shapes.TextFrame insideFrame2 = frame5.Elements.AddTextFrame();
+                MigraDoc.DocumentObjectModel.Shapes.TextFrame insideFrame2 = frame4.Elements.AddTextFrame();
                 insideFrame2.Width = pageWith * 0.5;
                 insideFrame2.Left = pageWith * 0.5;
                 insideFrame2.Height = 0;
                 //  Title
                 paragraph = insideFrame2.Elements.AddParagraph(Localization.Get("HeartRate"), "ResultTitle");
-                string textValue = (string)new IfMeasurementErrorConverter().Convert(new object[] { HModel.Measurement.HeartRate, HModel.MeasurementData.MeasurementErrors.BrachialError }, typeof(string), "{0,3}/HeartRate", System.Globalization.CultureInfo.CurrentCulture);
+                string textValue = (string)new IfMeasurementErrorConverter().Convert(new object[] { brachialModel.Measurement.HeartRate, brachialModel.MeasurementData.MeasurementErrors.BrachialError }, typeof(string), "{0,3}/HeartRate", System.Globalization.CultureInfo.CurrentCulture);
                 paragraph = insideFrame2.Elements.AddParagraph(textValue, "ResultData");
 
                 //  Measurement errors
-                if ((HModel.MeasurementData.MeasurementErrors.BrachialError | HModel.MeasurementData.MeasurementErrors.LeftAnkleError | HModel.MeasurementData.MeasurementErrors.RightAnkleError) != 0)
+                if ((brachialModel.MeasurementData.MeasurementErrors.BrachialError | brachialModel.MeasurementData.MeasurementErrors.LeftAnkleError | brachialModel.MeasurementData.MeasurementErrors.RightAnkleError) != 0)
                 {
                     MigraDoc.DocumentObjectModel.Color redColour = new MigraDoc.DocumentObjectModel.Color(153, 234, 32, 47);
                     paragraph = section.AddParagraph();
-                    paragraph = section.AddParagraph(GetErrorDescription(HModel.MeasurementData.MeasurementErrors));
+                    paragraph = section.AddParagraph(GetErrorDescription(brachialModel.MeasurementData.MeasurementErrors));
                     paragraph.Format.Font.Color = redColour;
                 }
 
@@ -849,7 +846,7 @@ namespace AbpiMdApp
                 paragraph = row.Cells[0].AddParagraph(Localization.Get("ResultsDescription"));
                 paragraph.Style = "Heading2";
                 paragraph.Format.Font.Underline = MigraDoc.DocumentObjectModel.Underline.Single;
-                paragraph = paragraph = row.Cells[0].AddParagraph(model.Description.Replace("\n", "\n"));
+                paragraph = row.Cells[0].AddParagraph(model.Description.Replace("\n", "\n"));
                 paragraph.Format.Borders.Distance = "10pt";
                 paragraph.Format.LeftIndent = "10pt";
                 paragraph.Format.RightIndent = "10pt";
@@ -859,12 +856,12 @@ namespace AbpiMdApp
                 MigraDoc.DocumentObjectModel.Shapes.TextFrame footer = section.Footers.Primary.AddTextFrame();
                 footer.Width = pageWith;
 
-                paragraph = footer.AddParagraph(Localization.Get("Physician") + ":\t" + HModel.Physician);
+                paragraph = footer.AddParagraph(Localization.Get("Physician") + ":\t" + brachialModel.Physician);
                 paragraph.Format.SpaceAfter = 10;
 
                 // In this layout the footer sits at the page bottom when the institution header is
                 // printed, and 2.5 cm higher when it is not.
-                section.PageSetup.FooterDistance = HModel.Institution.PrintDetails ? "0cm" : "2.5cm";
+                section.PageSetup.FooterDistance = brachialModel.Institution.PrintDetails ? "0cm" : "2.5cm";
                 section.PageSetup.BottomMargin = "1cm";
                 
                 paragraph = footer.AddParagraph(Localization.Get("HandoutFootnote"));
