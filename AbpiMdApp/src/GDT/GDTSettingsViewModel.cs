@@ -29,7 +29,6 @@ namespace AbpiMdApp.GDT
                 // are re-announced after every path change.
                 SetField(ref inputFilePath, value, nameof(InputFilePath));
                 OnPropertyChanged(nameof(IsValidInputFileName));
-                OnPropertyChanged(nameof(IsValidInputFileName));
                 OnPropertyChanged(nameof(GDTEnabled));
                 OnPropertyChanged(nameof(ErrorMessage));
                 OnPropertyChanged(nameof(ErrorMessageVisibility));

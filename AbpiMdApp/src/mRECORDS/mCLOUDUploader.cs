@@ -112,7 +112,7 @@ namespace AbpiMdApp.mRECORDS
 
                     // The call blocks on Result. A network failure surfaces as an
                     // AggregateException, which the outer catch logs before returning false.
-                    var response = httpClient.PostAsync($"api/measurements/createABPI/abi", formData).Result;
+                    var response = httpClient.PostAsync("api/measurements/createABPI/abi", formData).Result;
 
                     if (response.IsSuccessStatusCode)
                         return true;
@@ -165,7 +165,7 @@ namespace AbpiMdApp.mRECORDS
                 bpFormData.Add(new StreamContent(MeasurementConverterExtensions.TomRECORDSMeasurement(data)), "file", "abpimeasurement");
                 bpFormData.Add(new StringContent(JsonConvert.SerializeObject(bpMeasurement)), "data");
 
-                var bpResponse = httpClient.PostAsync($"api/measurements/createABPI/bp", bpFormData).Result;
+                var bpResponse = httpClient.PostAsync("api/measurements/createABPI/bp", bpFormData).Result;
 
                 if (bpResponse.IsSuccessStatusCode)
                     return true;

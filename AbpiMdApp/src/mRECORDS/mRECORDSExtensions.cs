@@ -105,7 +105,7 @@ namespace AbpiMdApp.mRECORDS
 				List<WorkingGroup> MemberOf = getResult.MemberOf.ToObject<List<WorkingGroup>>();
 				WorkingGroup ownGroup = getResult.OwnGroup.ToObject<WorkingGroup>();
 				// ------------------------------------------------------------------------
-				Application.Current.Dispatcher.Invoke((Action)(() => {
+				Application.Current.Dispatcher.Invoke(() => {
 					model.WorkingGroupViewModel.AvailableWorkingGroups.Clear();
 					foreach (WorkingGroup workingGroup in MemberOf) {
 						model.WorkingGroupViewModel.AvailableWorkingGroups.Add(workingGroup);
@@ -113,7 +113,7 @@ namespace AbpiMdApp.mRECORDS
 					if (ownGroup != null) {
 						model.WorkingGroupViewModel.AvailableWorkingGroups.Add(ownGroup);
 					}
-				}));
+				});
 				return true;
 			} else {
 				if (getResponse.StatusCode == HttpStatusCode.Unauthorized) {
