@@ -289,18 +289,18 @@ namespace AbpiMdApp
 
         private static void FillResult(MeasurementData measurement, string record)
         {
-            var v = record.Split(' ').Select(f => double.Parse(f, CultureInfo.InvariantCulture)).ToArray();
+            var values = record.Split(' ').Select(f => double.Parse(f, CultureInfo.InvariantCulture)).ToArray();
             // Seconds since 1970 on the device clock, which SynchronizeHistory sets to local time.
-            measurement.MeasureStart = new DateTime(1970, 1, 1).AddSeconds(v[0]);
-            measurement.EndBrachialPressure = new BloodPressure { SystolicPressure = (float)v[1], DiastolicPressure = (float)v[2], MeanPressure = (float)v[3] };
-            measurement.EndLeftAnklePressure = new BloodPressure { SystolicPressure = (float)v[4], DiastolicPressure = (float)v[5], MeanPressure = (float)v[6] };
-            measurement.EndRightAnklePressure = new BloodPressure { SystolicPressure = (float)v[7], DiastolicPressure = (float)v[8], MeanPressure = (float)v[9] };
-            measurement.HeartRate = (int)v[10];
-            measurement.LeftAbpi = (float)v[11];
-            measurement.RightAbpi = (float)v[12];
-            measurement.MeasurementErrors = new ErrorData { BrachialError = (int)v[13], LeftAnkleError = (int)v[14], RightAnkleError = (int)v[15] };
-            measurement.DeflationStartSample = (int)v[16];
-            measurement.DeflationEndSample = (int)v[17];
+            measurement.MeasureStart = new DateTime(1970, 1, 1).AddSeconds(values[0]);
+            measurement.EndBrachialPressure = new BloodPressure { SystolicPressure = (float)values[1], DiastolicPressure = (float)values[2], MeanPressure = (float)values[3] };
+            measurement.EndLeftAnklePressure = new BloodPressure { SystolicPressure = (float)values[4], DiastolicPressure = (float)values[5], MeanPressure = (float)values[6] };
+            measurement.EndRightAnklePressure = new BloodPressure { SystolicPressure = (float)values[7], DiastolicPressure = (float)values[8], MeanPressure = (float)values[9] };
+            measurement.HeartRate = (int)values[10];
+            measurement.LeftAbpi = (float)values[11];
+            measurement.RightAbpi = (float)values[12];
+            measurement.MeasurementErrors = new ErrorData { BrachialError = (int)values[13], LeftAnkleError = (int)values[14], RightAnkleError = (int)values[15] };
+            measurement.DeflationStartSample = (int)values[16];
+            measurement.DeflationEndSample = (int)values[17];
         }
 
         /// <summary>

@@ -134,10 +134,7 @@ namespace AbpiMdApp.Connectivity
             FirmwareVersion branchVersion = new FirmwareVersion("0.00");
             try
             {
-                HttpClient client = new HttpClient();
-                client.BaseAddress = new Uri(MesimedicalURI);
-
-                using (HttpClient http = client)
+                using (HttpClient http = new HttpClient { BaseAddress = new Uri(MesimedicalURI) })
                 {
 
                     string TextXML = http.GetStringAsync(MesimedicalURI).Result;
